@@ -1,0 +1,141 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Get.Front.TalreRex.Core;
+using Get.Front.TalreRex.Data.Dto.HttpResponses;
+using Get.Front.TalreRex.Data.Interfaces.Helpers;
+using Get.Front.TalreRex.Data.Interfaces.Services;
+using Get.Front.TalreRex.Exceptions;
+using Get.Front.TalreRex.Localization;
+using Newtonsoft.Json;
+using Resto.Front.Api;
+
+namespace Get.Front.TalreRex.Helpers
+{
+    internal class HttpCallHelper : IHttpCallHelper
+    {
+        private ILoggerService _log;
+        private ISettingsHelper _settingsHelper;
+
+        public HttpCallHelper(ILoggerService log, ISettingsHelper settingsHelper)
+        {
+            _log = log;
+            _settingsHelper = settingsHelper;
+        }
+
+        public HttpClient GetHttpClient(string token)
+        {
+            var baseUrl = string.IsNullOrEmpty(_settingsHelper.BaseUrl) ? CoreData.DefaultBaseUrl : _settingsHelper.BaseUrl;
+            var indexOfSlash = baseUrl.LastIndexOf("/");
+            baseUrl = baseUrl.EndsWith("/") ? baseUrl.Remove(indexOfSlash) : baseUrl;
+            // An unparsable URL is logged and shown to the user, and the client is built from the
+            // default URL instead of failing.
+            if (!Uri.TryCreate(baseUrl, UriKind.Absolute, out var apiRootUri))
+            {
+                _log.Error($"Failed to get uri from string {baseUrl}. Will use default value: {CoreData.DefaultBaseUrl}");
+                PluginContext.Operations.AddErrorMessage(
+                    string.Format(UIResources.GetUriFromStringFailedWillUseDefaultValue, baseUrl,
+                        CoreData.DefaultBaseUrl), CoreData.InstanceFullName);
+                Uri.TryCreate(CoreData.DefaultBaseUrl, UriKind.Absolute, out apiRootUri);
+            }
+
+            // Each call returns a new client with a 30-second timeout; disposing it is left to the
+            // caller.
+            var httpClient = new HttpClient
+            {
+                BaseAddress = apiRootUri,
+                Timeout = TimeSpan.FromSeconds(30),
+            };
+
+            // The bearer header is set only for a non-empty token, so an empty token yields a
+            // client without authorization.
+            httpClient.DefaultRequestHeaders.Authorization =
+                !string.IsNullOrEmpty(token) ? new AuthenticationHeaderValue("Bearer", token) : httpClient.DefaultRequestHeaders.Authorization;
+
+            return httpClient;
+        }
+
+        public bool IsHttpStatusOk(HttpStatusCode code)
+        {
+            // Only 200, 201 and 202 count as success; any other code, including other 2xx, goes to
+            // the error path.
+            return code == HttpStatusCode.OK || code == HttpStatusCode.Accepted || code == HttpStatusCode.Created;
+        }
+
+        public string JsonFormat<T>(T data)
+        {
+            // Reference loops are skipped rather than throwing, and every backslash is stripped
+            // from the JSON, including escapes inside string values.
+            var requestContent = JsonConvert.SerializeObject(data,
+                    new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore })
+                .Replace("\\", string.Empty);
+            return requestContent;
+        }
+
+        public async Task<TResult> ProcessResponse<TResult>(HttpResponseMessage responseMessage)
+        {
+            var content = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
+            if (IsHttpStatusOk(responseMessage.StatusCode))
+            {
+                return DeserializeBytes<TResult>(content);
+            }
+            // A denial body is detected by text, case-insensitively, and raised as an
+            // authorization error before any JSON parsing.
+            if (content.ToLower().Contains("authorization") && content.ToLower().Contains("has been denied"))
+            {
+                throw new HttpAuthorizationException(content);
+            }
+            throw GetErrorInfo<TResult>(content, responseMessage);
+        }
+        private HttpCallerException GetErrorInfo<TResult>(string response, HttpResponseMessage responseMessage)
+        {
+            HttpCallerException httpCallerException;
+
+            try
+            {
+                // A body that parses as an error response yields its description; otherwise a
+                // message is built from status, reason and raw body.
+                if (TryGetErrorResponse<TResult>(response, out var authorizationErrorResponse))
+                {
+                    HttpCallerException errorResult = new HttpCallerException(authorizationErrorResponse.ErrorDescription);
+                    httpCallerException = errorResult;
+                }
+                else
+                {
+                    var deserializedResponse = DeserializeBytes<Response<object>>(response);
+                    var message = $"Response message for {nameof(TResult)}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, errorMessage = {deserializedResponse.Message}";
+                    HttpCallerException errorResult = new HttpCallerException(message);
+                    httpCallerException = errorResult;
+                }
+            }
+            catch (Exception e)
+            {
+                var result = new Response<object>
+                { Message = UIResources.ErrorReadingOrReceivingDataFromService };
+                var message = $"Response message for {nameof(TResult)}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, exceptionMessage = {e.Message}. Error while deserialize response content.";
+                HttpCallerException errorResult = new HttpCallerException(message);
+                httpCallerException = errorResult;
+            }
+            return httpCallerException;
+        }
+        private bool TryGetErrorResponse<TResult>(string response, out AuthorizationErrorResponse errorResponse)
+        {
+            try
+            {
+                errorResponse = DeserializeBytes<AuthorizationErrorResponse>(response);
+                return true;
+            }
+            catch (Exception)
+            {
+                errorResponse = null;
+                return false;
+            }
+        }
+        private TResult DeserializeBytes<TResult>(string response)
+        {
+            return JsonConvert.DeserializeObject<TResult>(response);
+        }
+    }
+}

@@ -1,0 +1,177 @@
+using Get.Front.TalreRex.Data.Dto.HttpRequests;
+using Get.Front.TalreRex.Data.Dto.HttpResponses;
+using Get.Front.TalreRex.Data.Interfaces.Helpers;
+using Get.Front.TalreRex.Data.Interfaces.Services;
+using Get.Front.TalreRex.Exceptions;
+using System.Collections.Generic;
+using System.Net.Http;
+
+namespace Get.Front.TalreRex.Services
+{
+    /// <summary>
+    /// Wraps the loyalty HTTP API with sign-in on demand: every call signs in first when no token
+    /// is held, and on an authorization failure drops the token and calls itself again with the
+    /// same arguments.
+    /// </summary>
+    internal class LoyaltyService : ILoyaltyService
+    {
+        private IHttpCallService _httpCallService;
+        private readonly ISettingsHelper _settingsHelper;
+
+        public LoyaltyService(IHttpCallService httpCallService,
+                              ISettingsHelper settingsHelper)
+        {
+            _httpCallService = httpCallService;
+            _settingsHelper = settingsHelper;
+        }
+
+        public AuthorizationResponse Authorization(AuthorizationRequest request)
+        {
+            var content = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "grant_type", request.GrantType},
+                { "username", request.Username},
+                { "password", request.Password },
+            });
+
+            // The old token is cleared before the token request so that request is not sent with
+            // an expired bearer header.
+            _httpCallService.ReomveAuthorizationToken();
+
+            var response = _httpCallService.SendAsync<AuthorizationResponse>("/token", HttpMethod.Post, content).ConfigureAwait(false).GetAwaiter().GetResult();
+
+            // The token is stored only when the request returns; if SendAsync throws, no token is
+            // saved and the next call signs in again.
+            _httpCallService.SaveAuthorizationToken(response.AccessToken);
+
+            return response;
+        }
+
+        public bool ConsumerLoyalty(ConsumerLoyaltyRequest request, bool isRefund)
+        {
+            try
+            {
+                if(_httpCallService.AuthorizeCompleted() == false)
+                {
+                    Authorization(new AuthorizationRequest
+                    {
+                        Username = _settingsHelper.Username,
+                        Password = _settingsHelper.Password,
+                    });
+                }
+
+                // Sign rule for reward points: a spend is always sent as a negative value and a
+                // refund as a positive one, whatever sign the caller passed, so 10 becomes -10 for
+                // a spend and -10 becomes 10 for a refund. Zero is sent unchanged.
+                if (isRefund && request.RewardValue < decimal.Zero  || !isRefund && request.RewardValue > decimal.Zero)
+                {
+                    // This changes the caller's request object, so a retry after re-authorization
+                    // sees the value already flipped; the sign checks above leave it as it is
+                    // then.
+                    request.RewardValue *= decimal.MinusOne;
+                }
+
+                var result = _httpCallService
+                    .SendAsync<Response<string>, ConsumerLoyaltyRequest>("/api/Sentinel/ConsumeRewards", HttpMethod.Post, "application/json", request)
+                    .ConfigureAwait(false).GetAwaiter().GetResult();
+
+                return result.Success;
+            }
+            catch(HttpAuthorizationException)
+            {
+                _httpCallService.ReomveAuthorizationToken();
+                // Recursion with no retry limit: if sign-in keeps succeeding but the call keeps
+                // throwing an authorization error, this keeps recursing until the stack overflows.
+                return ConsumerLoyalty(request, isRefund);
+            }
+        }
+
+        public bool ConsumerTopup(ConsumerTopupRequest request, bool isRefund)
+        {
+            try
+            {
+                if (_httpCallService.AuthorizeCompleted() == false)
+                {
+                    Authorization(new AuthorizationRequest
+                    {
+                        Username = _settingsHelper.Username,
+                        Password = _settingsHelper.Password,
+                    });
+                }
+
+                // Top-up uses the opposite sign rule from rewards: a spend is sent as a positive
+                // amount and a refund as a negative one, so 25 becomes -25 for a refund.
+                if (isRefund && request.TopupAmount > decimal.Zero || !isRefund && request.TopupAmount < decimal.Zero)
+                {
+                    request.TopupAmount *= decimal.MinusOne;
+                }
+
+
+                var result = _httpCallService
+                    .SendAsync<Response<string>, ConsumerTopupRequest>("/api/Sentinel/ConsumeTopup", HttpMethod.Post, "application/json", request)
+                    .ConfigureAwait(false).GetAwaiter().GetResult();
+
+                return result.Success;
+            }
+            catch (HttpAuthorizationException)
+            {
+                _httpCallService.ReomveAuthorizationToken();
+                return ConsumerTopup(request, isRefund);
+            }
+        }
+
+        public GetCustomerByMemberShipNumberResponse GetCustomerByMemberShipNumber(GetCustomerByMemberShipNumberRequest request)
+        {
+            try
+            {
+                if (_httpCallService.AuthorizeCompleted() == false)
+                {
+                    Authorization(new AuthorizationRequest
+                    {
+                        Username = _settingsHelper.Username,
+                        Password = _settingsHelper.Password,
+                    });
+                }
+
+                var result = _httpCallService
+                                .SendAsync<Response<GetCustomerByMemberShipNumberResponse>, GetCustomerByMemberShipNumberRequest>("/api/Sentinel/GetCustomerRewardAndTopupBalanceByMembershipNo", HttpMethod.Post, "application/json", request)
+                    .ConfigureAwait(false).GetAwaiter().GetResult();
+
+                // Returns the payload without checking Success, so a failed lookup gives whatever
+                // Result holds, possibly null.
+                return result.Result;
+            }
+            catch (HttpAuthorizationException)
+            {
+                _httpCallService.ReomveAuthorizationToken();
+                return GetCustomerByMemberShipNumber(request);
+            }
+        }
+
+        public List<GetCustomerResponse> GetCustomers(GetCustomersRequest request)
+        {
+            try
+            {
+                if (_httpCallService.AuthorizeCompleted() == false)
+                {
+                    Authorization(new AuthorizationRequest
+                    {
+                        Username = _settingsHelper.Username,
+                        Password = _settingsHelper.Password,
+                    });
+                }
+
+                var result = _httpCallService
+                                .SendAsync<Response<List<GetCustomerResponse>>, GetCustomersRequest>("/api/Sentinel/GetCustomerSearchOneField", HttpMethod.Post, "application/json", request)
+                    .ConfigureAwait(false).GetAwaiter().GetResult();
+
+                return result.Result;
+            }
+            catch (HttpAuthorizationException)
+            {
+                _httpCallService.ReomveAuthorizationToken();
+                return GetCustomers(request);
+            }
+        }
+    }
+}

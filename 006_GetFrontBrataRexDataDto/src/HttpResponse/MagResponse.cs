@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace Get.Front.BrataRex.Data.Dto.HttpResponse
+{
+    public class AddLastOrderMagResponse
+    {
+        /// <summary>
+        /// Reply to reporting finished orders; Errors lists orders the service rejected.
+        /// </summary>
+        [JsonProperty("status")]
+        public string Status { get; set; }
+        [JsonProperty("errors")]
+        public List<ErrorProdut> Errors { get; set; }        
+    }
+
+    /// <summary>
+    /// Each entry identifies a rejected order only by its phone number.
+    /// </summary>
+    public class ErrorProdut
+    {
+        [JsonProperty("mobile")]
+        public string Mobile { get; set; }
+    }
+}
