@@ -110,7 +110,7 @@ namespace Get.Front.BrataRex.Localization {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Выполнена попытка получения баланса.
+        ///   Ищет локализованную строку, похожую на Баланс гостя: {0}.
         /// </summary>
         public static string CheckBalanceResult {
             get {
@@ -416,7 +416,7 @@ namespace Get.Front.BrataRex.Localization {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Отчетный день кафе ({0}) не соответствует отчетному дню лояльности ({1}). Пожалуйста, проверьте настройки плагина..
+        ///   Ищет локализованную строку, похожую на Отчет по оплатам {0}.
         /// </summary>
         public static string CafeSessionReportData {
             get {
@@ -623,7 +623,7 @@ namespace Get.Front.BrataRex.Localization {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Вы подтверждаете добавление оплаты типа &quot;Бонусами&quot; со значением {0}?.
+        ///   Ищет локализованную строку, похожую на Сумма заказа {0}. Вы подтверждаете добавление оплаты типа &quot;Бонусами&quot; со значением {1}?.
         /// </summary>
         public static string WantAddBonusPaymentToOrder {
             get {
@@ -646,6 +646,195 @@ namespace Get.Front.BrataRex.Localization {
         public static string No {
             get {
                 return ResourceManager.GetString("No", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на TalreRex.
+        /// </summary>
+        public static string LoyaltyServiceName {
+            get {
+                return ResourceManager.GetString("LoyaltyServiceName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Баланс гостя: {0} {1} бонусами ({2} баллов), на кошельке {3} {1}..
+        /// </summary>
+        public static string BalanceInfo {
+            get {
+                return ResourceManager.GetString("BalanceInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на {0}, карта {1}, тел. {2}, {3}.
+        /// </summary>
+        public static string CustomerInfoForSelected {
+            get {
+                return ResourceManager.GetString("CustomerInfoForSelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Введите сумму (не более {0} {1})..
+        /// </summary>
+        public static string EnterQuantityWithMaxCurrencySum {
+            get {
+                return ResourceManager.GetString("EnterQuantityWithMaxCurrencySum", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не удалось открыть диалог добавления гостя. Гость не добавлен к заказу №{0}..
+        /// </summary>
+        public static string ErrorShowDialogGuestWasNotAddedToOrderNum {
+            get {
+                return ResourceManager.GetString("ErrorShowDialogGuestWasNotAddedToOrderNum", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не удалось создать или обновить клиента по данным гостя..
+        /// </summary>
+        public static string FailedCreateClient {
+            get {
+                return ResourceManager.GetString("FailedCreateClient", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Ошибка при получении ответа от сервиса {0}. Проверьте подключение и настройки для доступа..
+        /// </summary>
+        public static string ErrorRecivingResponseFromLoyaltyService {
+            get {
+                return ResourceManager.GetString("ErrorRecivingResponseFromLoyaltyService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Ошибка при обновлении настроек плагина: {0}.
+        /// </summary>
+        public static string PluginSettingsUpdatingError {
+            get {
+                return ResourceManager.GetString("PluginSettingsUpdatingError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Оплату в статусе {0} нельзя удалить..
+        /// </summary>
+        public static string PaymentTypeIncorrectStatusForDelete {
+            get {
+                return ResourceManager.GetString("PaymentTypeIncorrectStatusForDelete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Ошибка при списании бонусов..
+        /// </summary>
+        public static string BonusRedemptionError {
+            get {
+                return ResourceManager.GetString("BonusRedemptionError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Бонусы по заказу №{0} успешно начислены..
+        /// </summary>
+        public static string BonusAccruredSuccessForOrder {
+            get {
+                return ResourceManager.GetString("BonusAccruredSuccessForOrder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не удалось начислить бонусы по заказу №{0}..
+        /// </summary>
+        public static string BonusAccruredFailedForOrder {
+            get {
+                return ResourceManager.GetString("BonusAccruredFailedForOrder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Начисленные по заказу №{0} бонусы успешно списаны..
+        /// </summary>
+        public static string WriteOffAccruredBonusesSuccessForOrder {
+            get {
+                return ResourceManager.GetString("WriteOffAccruredBonusesSuccessForOrder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не удалось списать начисленные по заказу №{0} бонусы. Пожалуйста, обратитесь в техническую поддержку..
+        /// </summary>
+        public static string WriteOffAccruredBonusesErrorForOrder {
+            get {
+                return ResourceManager.GetString("WriteOffAccruredBonusesErrorForOrder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Оплата с кошелька по заказу №{0} успешно проведена..
+        /// </summary>
+        public static string WriteOffWalletSuccessForOrder {
+            get {
+                return ResourceManager.GetString("WriteOffWalletSuccessForOrder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Ошибка при оплате с кошелька..
+        /// </summary>
+        public static string WalletRedemptionError {
+            get {
+                return ResourceManager.GetString("WalletRedemptionError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Возврат средств на кошелек гостя успешно выполнен..
+        /// </summary>
+        public static string WalletRefundSuccess {
+            get {
+                return ResourceManager.GetString("WalletRefundSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на При возврате средств на кошелек произошла ошибка. Пожалуйста, обратитесь в техническую поддержку..
+        /// </summary>
+        public static string WalletRefundErrorContactTechnicalSupport {
+            get {
+                return ResourceManager.GetString("WalletRefundErrorContactTechnicalSupport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Баланс кошелька гостя равен 0..
+        /// </summary>
+        public static string MaxWalletSumZero {
+            get {
+                return ResourceManager.GetString("MaxWalletSumZero", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Баланс кошелька ({0}) меньше введенной суммы ({1})..
+        /// </summary>
+        public static string MaxWalletSumLessThanSpecified {
+            get {
+                return ResourceManager.GetString("MaxWalletSumLessThanSpecified", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Заказ уже был отправлен ранее, но сумма оплаты с кошелька не совпадает. Проведенный заказ нельзя повторно отправить с другой суммой оплаты с кошелька..
+        /// </summary>
+        public static string OrderAlreadySentWalletPaymentAmountDoesNotMatch {
+            get {
+                return ResourceManager.GetString("OrderAlreadySentWalletPaymentAmountDoesNotMatch", resourceCulture);
             }
         }
     }

@@ -5,7 +5,7 @@ using System.Linq;
 using Get.Front.TalreRex.Core;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Get.Front.TalreRex.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
@@ -31,12 +31,12 @@ namespace Get.Front.TalreRex
         public TalreRexPlugin()
         {
             // Устанавливаем культуру для ВВ плагина.
-            CultureInfo.CurrentCulture                = new CultureInfo("en-EN");
+            CultureInfo.CurrentCulture                = new CultureInfo("en-US");
             // The culture is set before any service is created, so later formatting and resource
             // lookups inside the plugin use the same English culture on every thread.
-            CultureInfo.DefaultThreadCurrentCulture   = new CultureInfo("en-EN");
-            CultureInfo.CurrentUICulture              = new CultureInfo("en-EN");
-            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-EN");
+            CultureInfo.DefaultThreadCurrentCulture   = new CultureInfo("en-US");
+            CultureInfo.CurrentUICulture              = new CultureInfo("en-US");
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
 
             // Must run before the constructors below, which resolve their dependencies through
             // ServiceFactory.
@@ -57,7 +57,8 @@ namespace Get.Front.TalreRex
                                                             string.Format(
                                                                           UIResources.PluginStarted,
                                                                           UIResources
-                                                                              .LoyaltyServiceName),
+                                                                              .LoyaltyServiceName,
+                                                                          CoreData.Version),
                                                             CoreData.InstanceFullName);
         }
 

@@ -35,7 +35,7 @@ namespace Get.Front.BrataRex
             _subscriptions.Push(PluginContext.Operations.RegisterPaymentSystem(new PaymentProcessor(), false, FiscalPaymentTypeGroup.Cash));
             _subscriptions.Push(PluginContext.Operations.RegisterChequeTaskProcessor(new ChequeTaskProcessor()));
 
-            PluginContext.Operations.AddNotificationMessage(string.Format(UIResources.PluginStarted, CoreData.LoyaltyServiceName), CoreData.InstanceFullName, null);
+            PluginContext.Operations.AddNotificationMessage(string.Format(UIResources.PluginStarted, CoreData.LoyaltyServiceName, CoreData.Version), CoreData.InstanceFullName, null);
 
             // Retries closed orders left unsent from earlier sessions; runs last so the payment
             // system and cheque processor are already registered.

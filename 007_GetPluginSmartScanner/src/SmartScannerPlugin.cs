@@ -1,5 +1,6 @@
 using System;
 using Get.Plugin.SmartScanner.Core;
+using Get.Plugin.SmartScanner.Interfaces;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
 using Resto.Front.Api.Attributes.JetBrains;

@@ -110,7 +110,7 @@ namespace Get.Front.BrataRex.Localization.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Отчетный день кафе ({0}) не соответствует отчетному дню лояльности ({1}). Пожалуйста, проверьте настройки плагина..
+        ///   Ищет локализованную строку, похожую на Отчет по оплатам {0}.
         /// </summary>
         internal static string CafeSessionReportData {
             get {
@@ -146,7 +146,7 @@ namespace Get.Front.BrataRex.Localization.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Выполнена попытка получения баланса.
+        ///   Ищет локализованную строку, похожую на Баланс гостя: {0}.
         /// </summary>
         internal static string CheckBalanceResult {
             get {
@@ -632,7 +632,7 @@ namespace Get.Front.BrataRex.Localization.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Вы подтверждаете добавление оплаты типа &quot;Бонусами&quot; со значением {0}?.
+        ///   Ищет локализованную строку, похожую на Сумма заказа {0}. Вы подтверждаете добавление оплаты типа &quot;Бонусами&quot; со значением {1}?.
         /// </summary>
         internal static string WantAddBonusPaymentToOrder {
             get {

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using Get.Component.PluginConfigManager;
-using Get.Front.TalreRex.Data.Interfaces.Enums;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Extensions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Get.Front.TalreRex.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
@@ -170,7 +169,7 @@ internal class ButtonOperations : IDisposable
         {
             // The details go to the log, while the popup shows only a fixed localised message.
             _log.Error($"{ex}");
-            tuple.manager.ShowErrorPopup(UIResources.PluginSettingsErrorOpenOrEdit);
+            tuple.manager.ShowErrorPopup(UIResources.ErrorOpenOrEditPluginSettings);
         }
     }
 

@@ -2,7 +2,7 @@ using System.IO;
 using System.Reflection;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 
 namespace Get.Front.TalreRex.Core;
 

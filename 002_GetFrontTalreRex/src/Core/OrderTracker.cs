@@ -23,7 +23,7 @@ namespace Get.Front.TalreRex.Core
     using Get.Front.TalreRex.Data.Interfaces.Helpers;
     using Get.Front.TalreRex.Data.Interfaces.Services;
     using Get.Front.TalreRex.Extensions;
-    using Get.Front.TalreRex.Localization;
+    using Get.Front.BrataRex.Localization;
     using Get.Front.TalreRex.Services;
 
     internal class OrderTracker : IDisposable
@@ -437,7 +437,7 @@ namespace Get.Front.TalreRex.Core
                     else
                     {
                         PluginContext.Operations.AddErrorMessage(
-                            string.Format(UIResources.BonusRefundErrorContactTechnicalSupport, tuple.Item1.Number),
+                            string.Format(UIResources.RefundErrorContactTechnicalSupport, tuple.Item1.Number),
                             CoreData.InstanceFullName);
 
                         PluginContext.Log.Error($"Failed send refund by order {tuple.Item1.Number}({tuple.Item1.Id}).");
@@ -468,7 +468,7 @@ namespace Get.Front.TalreRex.Core
                     else
                     {
                         PluginContext.Operations.AddErrorMessage(
-                            string.Format(UIResources.BonusRefundErrorContactTechnicalSupport, tuple.Item1.Number),
+                            string.Format(UIResources.RefundErrorContactTechnicalSupport, tuple.Item1.Number),
                             CoreData.InstanceFullName);
 
                         PluginContext.Log.Error($"Failed send refund by order {tuple.Item1.Number}({tuple.Item1.Id}).");

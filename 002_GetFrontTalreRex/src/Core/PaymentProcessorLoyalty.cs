@@ -6,7 +6,7 @@ using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Exceptions;
 using Get.Front.TalreRex.Extensions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Get.Front.TalreRex.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
@@ -20,6 +20,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using ICredentials = Resto.Front.Api.Data.Security.ICredentials;
 
 namespace Get.Front.TalreRex.Core
 {
@@ -261,7 +262,7 @@ namespace Get.Front.TalreRex.Core
 
 				// Passes false as the last argument, unlike the return paths, which compute it
 				// from the top-up request and the accrued bonuses.
-				_paymentProcessorHelper.CancelPayment(order.Id, customData, TypePayment.Card, false);
+				_paymentProcessorHelper.CancelPayment(order.Id, customData, TypePayment.Loyalty, false);
 			}
 			catch (PaymentActionFailedException)
 			{
@@ -277,7 +278,7 @@ namespace Get.Front.TalreRex.Core
 			{
 				_log.Error($"Error return pay for order {order.Number} ({order.Id}).");
 				_log.Error(ex);
-				throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+				throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
 			}
 		}
 
@@ -287,7 +288,7 @@ namespace Get.Front.TalreRex.Core
 			{
 				// The helper performs the payment; a null view manager is used in PaySilently,
 				// where no UI is available.
-				_paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Card, viewManager);
+				_paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Loyalty, viewManager);
 			}
 			catch (PaymentActionFailedException error)
 			{
@@ -312,7 +313,7 @@ namespace Get.Front.TalreRex.Core
         {
 			try
 			{
-				_paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Card, null);
+				_paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Loyalty, null);
 			}
 			catch (PaymentActionFailedException error)
 			{
@@ -352,7 +353,7 @@ namespace Get.Front.TalreRex.Core
 
 				// The last argument is true only when there is neither a top-up request nor
 				// accrued bonuses.
-				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Card, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
+				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Loyalty, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
 			}
 			catch (PaymentActionFailedException)
 			{
@@ -368,7 +369,7 @@ namespace Get.Front.TalreRex.Core
 			{
 				_log.Error($"Error return pay for order {orderId}).");
 				_log.Error(ex);
-				throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+				throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
 			}
 		}
 
@@ -389,7 +390,7 @@ namespace Get.Front.TalreRex.Core
 					return;
 				}
 
-				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Card, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
+				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Loyalty, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
 			}
 			catch (PaymentActionFailedException)
 			{
@@ -405,7 +406,7 @@ namespace Get.Front.TalreRex.Core
 			{
 				_log.Error($"Error return pay for order {orderId}).");
 				_log.Error(ex);
-				throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+				throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
 			}
 		}
 
@@ -426,7 +427,7 @@ namespace Get.Front.TalreRex.Core
 					return;
 				}
 
-				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Card, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
+				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Loyalty, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
 			}
 			catch (PaymentActionFailedException)
 			{
@@ -442,7 +443,7 @@ namespace Get.Front.TalreRex.Core
 			{
 				_log.Error($"Error return pay for order {orderId}).");
 				_log.Error(ex);
-				throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+				throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
 			}
 		}
 
@@ -460,7 +461,7 @@ namespace Get.Front.TalreRex.Core
 					return;
 				}
 
-				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Card, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
+				_paymentProcessorHelper.CancelPayment(orderId, customData, TypePayment.Loyalty, customData.ConsumeTopupRequest == null && customData.AccruedBonuses <= 0);
 			}
 			catch (PaymentActionFailedException)
 			{
@@ -476,7 +477,7 @@ namespace Get.Front.TalreRex.Core
 			{
 				_log.Error($"Error return pay for order {orderId}).");
 				_log.Error(ex);
-				throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+				throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
 			}
 		}
 

@@ -6,7 +6,7 @@ using Get.Front.TalreRex.Data.Dto.Enums;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Exceptions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Get.Front.TalreRex.Services;
 using Get.Front.TalreRex.Extensions;
 using Resto.Front.Api;
@@ -21,6 +21,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using ICredentials = Resto.Front.Api.Data.Security.ICredentials;
 
 namespace Get.Front.TalreRex.Core
 {
@@ -264,7 +265,7 @@ namespace Get.Front.TalreRex.Core
 
                 // Passes false as the last argument, unlike the return and emergency paths, which
                 // compute it from the order's loyalty data.
-                _paymentProcessorHelper.CancelPayment(order.Id, customData, TypePayment.Bonus, false);
+                _paymentProcessorHelper.CancelPayment(order.Id, customData, TypePayment.Wallet, false);
             }
             catch (PaymentActionFailedException)
             {
@@ -280,7 +281,7 @@ namespace Get.Front.TalreRex.Core
             {
                 _log.Error($"Error return pay for order {order.Number} ({order.Id}).");
                 _log.Error(ex);
-                throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+                throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
             }
         }
 
@@ -295,7 +296,7 @@ namespace Get.Front.TalreRex.Core
             {
                 // Only this call receives the view manager; the silent variant below pays without
                 // one.
-                _paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Bonus, viewManager);
+                _paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Wallet, viewManager);
             }
             catch (PaymentActionFailedException exeption)
             {
@@ -322,7 +323,7 @@ namespace Get.Front.TalreRex.Core
         {
             try
             {
-                _paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Bonus);
+                _paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Wallet);
             }
             catch (PaymentActionFailedException exeption)
             {
@@ -360,7 +361,7 @@ namespace Get.Front.TalreRex.Core
 
                 // The last argument is true only when there is no accrual request and no positive
                 // accrued bonuses for the order.
-                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Bonus, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
+                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Wallet, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
             }
             catch (PaymentActionFailedException)
             {
@@ -376,7 +377,7 @@ namespace Get.Front.TalreRex.Core
             {
                 _log.Error($"Error return pay for order {orderId}).");
                 _log.Error(ex);
-                throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+                throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
             }
         }
 
@@ -395,7 +396,7 @@ namespace Get.Front.TalreRex.Core
                     return;
 
                 // Same rule as ReturnPayment, without a view manager.
-                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Bonus, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
+                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Wallet, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
             }
             catch (PaymentActionFailedException)
             {
@@ -411,7 +412,7 @@ namespace Get.Front.TalreRex.Core
             {
                 _log.Error($"Error return pay for order {orderId}).");
                 _log.Error(ex);
-                throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+                throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
             }
         }
 
@@ -430,7 +431,7 @@ namespace Get.Front.TalreRex.Core
                     return;
 
                 // Same cancellation rule as ReturnPayment, used when closing the order failed.
-                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Bonus, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
+                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Wallet, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
             }
             catch (PaymentActionFailedException)
             {
@@ -446,7 +447,7 @@ namespace Get.Front.TalreRex.Core
             {
                 _log.Error($"Error return pay for order {orderId}).");
                 _log.Error(ex);
-                throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+                throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
             }
         }
 
@@ -465,7 +466,7 @@ namespace Get.Front.TalreRex.Core
                     return;
 
                 // Same cancellation rule as EmergencyCancelPayment, without a view manager.
-                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Bonus, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
+                _paymentProcessorHelper.CancelPayment(orderId.Value, customData, TypePayment.Wallet, customData.ConsumerLoyaltyRequest is null && customData.AccruedBonuses <= 0);
             }
             catch (PaymentActionFailedException)
             {
@@ -481,7 +482,7 @@ namespace Get.Front.TalreRex.Core
             {
                 _log.Error($"Error return pay for order {orderId}).");
                 _log.Error(ex);
-                throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+                throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
             }
         }
 
@@ -499,7 +500,7 @@ namespace Get.Front.TalreRex.Core
         {
             // A return without an order always fails, because the wallet data is looked up by
             // order id.
-            throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport);
+            throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport);
         }
     }
 }

@@ -1,7 +1,7 @@
 using Get.Front.TalreRex.Data.Dto.HttpResponses;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Common;

@@ -8,7 +8,7 @@ using Get.Front.TalreRex.Data.Dto.HttpResponses;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Exceptions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 

@@ -1,6 +1,6 @@
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
 
@@ -30,7 +30,7 @@ namespace Get.Front.TalreRex.Helpers
                 _log.Error("Return bonus payment result is null.");
                 // The saved request stays in place, so a failed refund leaves the order data
                 // unchanged for another attempt.
-                throw new PaymentActionFailedException(UIResources.BonusRefundErrorContactTechnicalSupport, false);
+                throw new PaymentActionFailedException(UIResources.RefundErrorContactTechnicalSupport, false);
             }
 
             customData.ConsumerLoyaltyRequest = null;

@@ -6,7 +6,7 @@ using Get.Front.TalreRex.Data.Dto.HttpRequests;
 using Get.Front.TalreRex.Data.Dto.HttpResponses;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;
@@ -172,15 +172,14 @@ namespace Get.Front.TalreRex.Helpers
 					_customDataService.AddOrUpdate(customData);
 				}
 
-				// Every open order in the same group gets an entry keyed to this order's id, not
-				// to the loop variable's id, so each pass overwrites the same record with loyalty
-				// and top-up requests cleared.
+				// Every open order in the same group gets its own entry with loyalty and top-up
+				// requests cleared; the record returned is this order's.
 				foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).ToList())
 				{
 					customData = new CustomData
 					{
-						OrderId = order.Id,
-						OrderNumber = order.Number,
+						OrderId = o.Id,
+						OrderNumber = o.Number,
 						AccruedBonuses = customData.AccruedBonuses,
 						MembershipNo = customData.MembershipNo,
 						Customer = customData.Customer,
@@ -189,6 +188,7 @@ namespace Get.Front.TalreRex.Helpers
 					};
 					_customDataService.AddOrUpdate(customData);
 				}
+				customData.OrderId = order.Id;
 			}
 
 			// Order numbers can differ from the stored one after a split or a group lookup; the
@@ -226,8 +226,7 @@ namespace Get.Front.TalreRex.Helpers
 				return false;
 			}
 
-			// Only reward amount and top-up balance are refreshed; remaining points keep their
-			// earlier value.
+			customData.Customer.LoyaltyPointRemaining = customer.LoyaltyPointRemaining;
 			customData.Customer.LoyaltyRewardAmount = customer.LoyaltyRewardAmount;
 			customData.Customer.TopupBalance = customer.TopupBalance;
 			_customDataService.AddOrUpdate(customData);

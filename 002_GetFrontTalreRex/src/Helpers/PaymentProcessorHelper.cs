@@ -7,7 +7,7 @@ using Get.Front.TalreRex.Data.Dto.HttpRequests;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Extensions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
@@ -135,8 +135,8 @@ namespace Get.Front.TalreRex.Helpers
                     }
 
                     message = removeGuest
-                        ? UIResources.BonusRefundSuccess + " " + UIResources.RemoveGuestSuccess
-                        : UIResources.BonusRefundSuccess;
+                        ? UIResources.RefundSuccess + " " + UIResources.RemoveGuestSuccess
+                        : UIResources.RefundSuccess;
 
                     logMessage = removeGuest
                         ? $"Success refund bonuses for order #{order.Number}({order.Id}). Guest removed from order."
@@ -173,7 +173,7 @@ namespace Get.Front.TalreRex.Helpers
 
                 throw new PaymentActionFailedException(
                     typePayment == TypePayment.Loyalty
-                        ? UIResources.BonusRefundErrorContactTechnicalSupport
+                        ? UIResources.RefundErrorContactTechnicalSupport
                         : UIResources.WalletRefundErrorContactTechnicalSupport
                     , false);
             }
@@ -335,7 +335,7 @@ namespace Get.Front.TalreRex.Helpers
                     _log.Info(
                         $"Payment with bonuses for order #{customData.OrderNumber}({customData.OrderId}) was successful.");
                     PluginContext.Operations.AddNotificationMessage(
-                        string.Format(UIResources.WriteOffBonusesSuccessForOrder, customData.OrderNumber), CoreData.InstanceFullName);
+                        string.Format(UIResources.WriteOffBonusesForOrderSuccess, customData.OrderNumber), CoreData.InstanceFullName);
                 }
                 else
                 {

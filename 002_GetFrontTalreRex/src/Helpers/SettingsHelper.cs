@@ -4,7 +4,7 @@ using Get.Component.PluginConfigManager;
 using Get.Front.TalreRex.Core;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Get.Front.TalreRex.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Security;

@@ -8,7 +8,7 @@ using Get.Front.TalreRex.Data.Dto.HttpRequests;
 using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Extensions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Resto.Front.Api;
 
 namespace Get.Front.TalreRex.Services
@@ -241,7 +241,7 @@ namespace Get.Front.TalreRex.Services
                     // Отображаем уведомление об успешном обновлении настроек
                     PluginContext.Operations.AddNotificationMessage(
                                                                     UIResources
-                                                                        .PluginSettingsUpdatedSuccess,
+                                                                        .SettingsUpdatedSuccess,
                                                                     CoreData
                                                                         .InstanceFullName);
                 }

@@ -7,7 +7,7 @@ using Get.Front.TalreRex.Data.Interfaces.Helpers;
 using Get.Front.TalreRex.Data.Interfaces.Services;
 using Get.Front.TalreRex.Exceptions;
 using Get.Front.TalreRex.Extensions;
-using Get.Front.TalreRex.Localization;
+using Get.Front.BrataRex.Localization;
 using Resto.Front.Api;
 
 namespace Get.Front.TalreRex.Services

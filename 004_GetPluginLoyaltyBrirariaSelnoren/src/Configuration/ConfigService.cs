@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Get.Component.PluginConfigManager;
+using Events = Get.Component.PluginConfigManager.Events;
 using Get.Plugin.Loyalty.Briraria.Selnoren.Core;
 using Get.Plugin.Loyalty.Briraria.Selnoren.Interfaces;
 using Get.Plugin.Loyalty.Briraria.Selnoren.Properties;

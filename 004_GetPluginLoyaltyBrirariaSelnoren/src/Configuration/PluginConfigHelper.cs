@@ -7,6 +7,7 @@ using Get.Plugin.Loyalty.Briraria.Selnoren.Core;
 using Get.Plugin.Loyalty.Briraria.Selnoren.Interfaces;
 using Get.Plugin.Loyalty.Briraria.Selnoren.Properties;
 using Get.Component.PluginConfigManager;
+using Events = Get.Component.PluginConfigManager.Events;
 
 namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
 {

@@ -59,7 +59,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
 
                 // Reports the recalculated point total; a null PointsRecalculateResponse ends in
                 // the catch below.
-                var request = new MarkAsClosedOrRefundRequest(points: externalData.PointsRecalculateResponse.Total);
+                var request = new MarkAsClosedOrRefundRequest(Amount: externalData.PointsRecalculateResponse.Total);
 
                 if (_apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.MarkAsClosed(order.Id), request).Result)
                 {
@@ -126,7 +126,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
             {
                 _logger.Warn($"Order #{order.Number}[{order.Id}] was deleted before closing. Source: {source}");
 
-                var closeRequest = new MarkAsClosedOrRefundRequest(points: 0);
+                var closeRequest = new MarkAsClosedOrRefundRequest(Amount: 0);
                 _ = _apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.MarkAsClosed(order.Id), closeRequest).Result;
                 return;
             }
@@ -135,7 +135,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
             // id is the one recorded as refunded.
             var idToRefund = order.StornedOrderId ?? order.Id;
 
-            var refundRequest = new MarkAsClosedOrRefundRequest(points: externalData.PointsRecalculateResponse.Total);
+            var refundRequest = new MarkAsClosedOrRefundRequest(Amount: externalData.PointsRecalculateResponse.Total);
 
             if (_apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.Refunds(idToRefund), refundRequest).Result)
             {

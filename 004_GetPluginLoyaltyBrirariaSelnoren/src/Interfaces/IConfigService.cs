@@ -9,7 +9,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Interfaces
         /// <summary>
         /// Receives the config manager's log events as a level, short message and exception.
         /// </summary>
-        void OnLogMessagePrint(object sender, (LogLevel Level, string ShortMessage, Exception Exception) e);
+        void OnLogMessagePrint(object sender, (LogLevel level, string message, Exception exception) e);
         /// <summary>
         /// Handler for saved configuration.
         /// </summary>

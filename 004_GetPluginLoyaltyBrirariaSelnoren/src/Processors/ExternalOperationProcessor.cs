@@ -405,8 +405,8 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
 
             var purchases = _orderHelper.BuildPurchases(tempOrder);
             var postOrderRequest = new PosOrdersRequest(
-                tempOrder.Id.ToString(),
-                tempOrder.Number.ToString(),
+                realOrder.Id.ToString(),
+                realOrder.Number.ToString(),
                 tempOrder.ResultSum,
                 purchases,
                 tempOrder.Tables.FirstOrDefault().Number);
@@ -429,9 +429,8 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
                 customerBindingsRequest = new CustomerBindingsRequest(null, identifier);
             }
 
-            // Customer binding is done again with the stored identifier, against the temporary
-            // order id.
-            var customerBindingResponse = _apiClient.PostAsync<CustomerBindingsRequest, CustomerBindingsResponse>(ApiEndpoints.CustomerBindings(tempGuestOrderId), customerBindingsRequest).GetAwaiter().GetResult();
+            // Customer binding is done again with the stored identifier, against the new order id.
+            var customerBindingResponse = _apiClient.PostAsync<CustomerBindingsRequest, CustomerBindingsResponse>(ApiEndpoints.CustomerBindings(newRealOrderId), customerBindingsRequest).GetAwaiter().GetResult();
             if (customerBindingResponse == null || string.IsNullOrEmpty(customerBindingResponse.Id))
             {
                 throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error creating order in SELNOREN");
@@ -455,6 +454,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
                 PosOrdersResponse = response,
                 CustomerBindingsResponse = customerBindingResponse,
                 Identifier = identifier,
+                IsPhone = externalData.IsPhone,
                 PointsOff = (int)paymentSum,
                 PointsRecalculateResponse = pointsRecalculateResponse
             };

@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using ICredentials = Resto.Front.Api.Data.Security.ICredentials;
 
 namespace Get.Front.BrataRex.Core
 {

@@ -12,6 +12,7 @@ using Get.Front.BrataRex.Localization;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.View;
 using Resto.Front.Api.UI;
 
 namespace Get.Front.BrataRex.Helpers {

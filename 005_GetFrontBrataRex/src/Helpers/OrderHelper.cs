@@ -62,12 +62,13 @@ namespace Get.Front.BrataRex.Helpers
                     _customDataService.Remove(tuple.order.Id);
                 }
 
-                // A new record is built only when the order had none. It starts open and unsent,
+                // A new record is built for the found guest. It starts open and unsent,
                 // with zero bonuses written off and the balance from the lookup.
-                customData ??= new CustomData
+                customData = new CustomData
                 {
                     OrderId = tuple.order.Id,
                     OrderNumber = tuple.order.Number,
+                    UserId = getLoyaltyResponse.UserId,
                     OrderClosed = false,
                     OrderSended = false,
                     WriteOffBonuses = 0,
@@ -85,7 +86,7 @@ namespace Get.Front.BrataRex.Helpers
                     return false;
                 }
 
-                PluginContext.Operations.AddNotificationMessage(string.Format(UIResources.AddGuestResult, customData.BonusBalance), CoreData.InstanceFullName);
+                PluginContext.Operations.AddNotificationMessage(string.Format(UIResources.AddGuestResult, customData.Mobile, customData.UserId), CoreData.InstanceFullName);
                 return true;
             }
             catch (Exception ex)
@@ -145,6 +146,7 @@ namespace Get.Front.BrataRex.Helpers
                     {
                         OrderId = customData.OrderId,
                         OrderNumber = customData.OrderNumber,
+                        UserId = customData.UserId,
                         Mobile = customData.Mobile,
                         ReceiptLink = null,
                         OrderClosed = false,
@@ -155,14 +157,15 @@ namespace Get.Front.BrataRex.Helpers
 
                     _customDataService.AddOrUpdate(customData);
                 }
-                // Stores a copy of the group record under this order's id, so later lookups find
-                // it directly without the group fallback.
-                foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).ToList())
+                // Stores a copy of the group record under the id of each order of the group (this
+                // order's last), so later lookups find it directly without the group fallback.
+                foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).OrderBy(o => o.Id.Equals(order.Id)).ToList())
                 {
                     customData = new CustomData
                     {
-                        OrderId = order.Id,
-                        OrderNumber = order.Number,
+                        OrderId = o.Id,
+                        OrderNumber = o.Number,
+                        UserId = customData.UserId,
                         OrderClosed = customData.OrderClosed,
                         OrderSended = customData.OrderSended,
                         BonusBalance = customData.BonusBalance,

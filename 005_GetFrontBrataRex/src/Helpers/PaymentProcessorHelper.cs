@@ -141,6 +141,7 @@ namespace Get.Front.BrataRex.Helpers
                     {
                         OrderId = customData.OrderId,
                         OrderNumber = customData.OrderNumber,
+                        UserId = customData.UserId,
                         BonusBalance = customData.BonusBalance,
                         Mobile = customData.Mobile,
                         ReceiptLink = null,

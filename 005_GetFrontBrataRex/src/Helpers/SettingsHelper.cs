@@ -8,7 +8,6 @@ using Get.Component.PluginConfigManager;
 using Get.Front.BrataRex.Core;
 using Get.Front.BrataRex.Data.Interfaces.Helpers;
 using Get.Front.BrataRex.Data.Interfaces.Services;
-using Get.Front.BrataRex.Data.Interfaces.Services.HttpCaller;
 using Get.Front.BrataRex.Localization;
 using Get.Front.BrataRex.Services;
 

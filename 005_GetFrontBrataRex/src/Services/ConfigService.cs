@@ -132,13 +132,13 @@ namespace Get.Front.BrataRex.Services
 
                         isNeedAuthorization = true;
                     }
-                    
-                    // Runs inside the loop, so the success notice can appear once for every
-                    // modified parameter until an error is found.
-                    if (!hasError && e.ModifiedParameters.Any())
-                    {
-                        PluginContext.Operations.AddNotificationMessage(UIResources.SettingsUpdatedSuccess, CoreData.InstanceFullName);
-                    }
+                }
+
+                // Runs after the loop, so the success notice appears once, when no modified
+                // parameter gave an error.
+                if (!hasError && e.ModifiedParameters.Any())
+                {
+                    PluginContext.Operations.AddNotificationMessage(UIResources.SettingsUpdatedSuccess, CoreData.InstanceFullName);
                 }
             }
             catch (HttpCallerException ex)

@@ -1,5 +1,4 @@
 using Get.Plugin.SmartScanner.Dtos;
-using Get.Plugin.SmartScanner.Exceptions;
 using Get.Plugin.SmartScanner.Interfaces;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Device;

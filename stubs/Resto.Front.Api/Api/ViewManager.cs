@@ -16,17 +16,6 @@ namespace Resto.Front.Api.UI
     {
     }
 
-    public sealed class ExtendedInputDialogSettings
-    {
-        public NumericInputMode NumericInputMode { get; set; }
-        public string TabTitleNumericString { get; set; }
-        public decimal? MaxDecimalValue { get; set; }
-        public bool EnableBarcode { get; set; }
-        public string TabTitleBarcode { get; set; }
-        public bool EnableCardSlider { get; set; }
-        public bool EnablePhone { get; set; }
-    }
-
     public interface IViewManager
     {
         void ShowOkPopup(string title, string message);
@@ -40,6 +29,17 @@ namespace Resto.Front.Api.UI
 
 namespace Resto.Front.Api.Data.View
 {
+    public sealed class ExtendedInputDialogSettings
+    {
+        public NumericInputMode NumericInputMode { get; set; }
+        public string TabTitleNumericString { get; set; }
+        public decimal? MaxDecimalValue { get; set; }
+        public bool EnableBarcode { get; set; }
+        public string TabTitleBarcode { get; set; }
+        public bool EnableCardSlider { get; set; }
+        public bool EnablePhone { get; set; }
+    }
+
     public enum NumericInputMode
     {
         None,

@@ -282,6 +282,17 @@ namespace Resto.Front.Api.Host
             var order = OpenCurrentOrder();
             var (paymentType, sum) = ParsePaymentArguments(arguments);
             var amount = sum ?? Math.Max(0m, order.ResultSum - order.Payments.Sum(p => p.Sum));
+            try
+            {
+                // A cashier's payment of a plug-in payment system: the plug-in collects its data first (and may refuse).
+                ProcessorOf(paymentType)?.CollectData(order.Id, paymentType.Id, _operations.DefaultUser, _operations.Data.ReceiptPrinter, _viewManager, new PaymentDataContext());
+            }
+            catch (Exception e)
+            {
+                Console.Out.WriteLine($"[payment error] {paymentType.Name}: {e.Message}");
+                return;
+            }
+
             var item = _operations.AddPayment(order, paymentType, amount, PaymentStatus.New, false);
             Console.Out.WriteLine($"payment {paymentType.Name} {Format(amount)} added to order #{order.Number}");
             var processor = ProcessorOf(paymentType);

@@ -13,8 +13,8 @@ public record PosOrdersRequest(
         decimal? Total,
         IReadOnlyList<Purchase> Purchases,
         int? TableNumber,
-        bool? PositionalDiscount,
-        bool? FiscalCheckBeforePayment)
+        bool? PositionalDiscount = null,
+        bool? FiscalCheckBeforePayment = null)
 {
 	/// <summary>
 	/// Id заказа из заказа
