@@ -443,7 +443,7 @@ namespace Get.Front.BrataRex.Localization {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Сумма заказа меньше минимальной обрабатываемой сервисом суммы в {0}.
+        ///   Ищет локализованную строку, похожую на Сумма заказа меньше минимальной обрабатываемой сервисом суммы.
         /// </summary>
         public static string OrderSumBelowMinPaymentWillNotBeAdded {
             get {
@@ -470,7 +470,7 @@ namespace Get.Front.BrataRex.Localization {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Максимальная сумма бонусов для оплаты настроена меньше введенной be.
+        ///   Ищет локализованную строку, похожую на Максимальная сумма бонусов для оплаты ({0}) меньше введенной ({1}).
         /// </summary>
         public static string MaxBonusSumLessThanSpecified {
             get {

@@ -326,7 +326,7 @@ namespace Get.Front.BrataRex.Localization.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Максимальная сумма бонусов для оплаты настроена меньше введенной be.
+        ///   Ищет локализованную строку, похожую на Максимальная сумма бонусов для оплаты ({0}) меньше введенной ({1}).
         /// </summary>
         internal static string MaxBonusSumLessThanSpecified {
             get {
@@ -425,7 +425,7 @@ namespace Get.Front.BrataRex.Localization.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Сумма заказа меньше минимальной обрабатываемой сервисом суммы в {0}.
+        ///   Ищет локализованную строку, похожую на Сумма заказа меньше минимальной обрабатываемой сервисом суммы.
         /// </summary>
         internal static string OrderSumBelowMinPaymentWillNotBeAdded {
             get {
