@@ -8,7 +8,6 @@ using Resto.Front.Api.Data.Device;
 using Resto.Front.Api.Data.Device.Results;
 using Resto.Front.Api.Data.Device.Tasks;
 using Resto.Front.Api.Data.Print;
-using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api.Data.Device
@@ -28,11 +27,11 @@ namespace Resto.Front.Api.Data.Device.Tasks
 {
     public class ChequeTask
     {
-        public Guid OrderId { get; set; }
-        public int OrderNumber { get; set; }
-        public bool IsRefund { get; set; }
-        public DateTime OperationTime { get; set; }
-        public string TableNumberLocalized { get; set; }
+        public Guid OrderId { get; internal set; }
+        public int OrderNumber { get; internal set; }
+        public bool IsRefund { get; internal set; }
+        public DateTime OperationTime { get; internal set; }
+        public string TableNumberLocalized { get; internal set; }
     }
 
     public class Ffd11CorrectionTask : ChequeTask
@@ -48,11 +47,11 @@ namespace Resto.Front.Api.Data.Device.Results
 
     public class CashRegisterResult : PostResult
     {
-        public string SerialNumber { get; set; }
-        public string FnSerialNumber { get; set; }
-        public int? SaleNumber { get; set; }
-        public int? DocumentNumber { get; set; }
-        public string DocumentSign { get; set; }
+        public string SerialNumber { get; internal set; }
+        public string FnSerialNumber { get; internal set; }
+        public int? SaleNumber { get; internal set; }
+        public int? DocumentNumber { get; internal set; }
+        public string DocumentSign { get; internal set; }
     }
 }
 
@@ -65,12 +64,12 @@ namespace Resto.Front.Api.Data.Print
     /// <summary>A printable document, built from its markup.</summary>
     public sealed class Document
     {
-        public Document(XElement markup)
+        private Document(XElement markup)
         {
             Markup = markup;
         }
 
-        public XElement Markup { get; }
+        internal XElement Markup { get; }
 
         public static implicit operator Document(XElement markup) => new Document(markup);
     }
@@ -91,8 +90,6 @@ namespace Resto.Front.Api.Devices
 
     public interface IChequeTaskProcessor
     {
-        bool IsPrimary { get; }
-
 #if LEGACY_CHEQUE_CONTRACT
         BeforeDoCheckActionResult BeforeDoCheckAction(ChequeTask chequeTask, ICashRegisterInfo device, CashRegisterChequeExtensions chequeExtensions, IViewManager viewManager);
         void AfterDoCheckAction(ChequeTask chequeTask, PostResult result, ICashRegisterInfo device, IViewManager viewManager);
@@ -102,16 +99,5 @@ namespace Resto.Front.Api.Devices
         BeforeDoChequeActionResult BeforeDoFfd11CorrectionOnPaymentOrderAction(Ffd11CorrectionTask correctionTask, ICashRegisterInfo device, IViewManager viewManager);
         void AfterDoFfd11CorrectionOnPaymentOrderAction(Ffd11CorrectionTask correctionTask, PostResult result, ICashRegisterInfo device, IViewManager viewManager);
 #endif
-
-        void BeforeOpenSession(ICashRegisterInfo device, IUser authUser, IViewManager viewManager);
-        void AfterOpenSession(ICashRegisterInfo device, PostResult result, IViewManager viewManager);
-        void BeforePayIn(ICashRegisterInfo device, decimal sumToPayIn, bool isCloseSession, IUser cashier, IViewManager viewManager);
-        void AfterPayIn(ICashRegisterInfo device, decimal sum, PostResult result, IViewManager viewManager);
-        void BeforePayOut(ICashRegisterInfo device, decimal availableSum, ref decimal sumToPayOut, bool isCloseSession, IUser cashier, IViewManager viewManager);
-        void AfterPayOut(ICashRegisterInfo device, decimal sum, PostResult result, IViewManager viewManager);
-        void BeforeXReport(ICashRegisterInfo device, IUser authUser, IViewManager viewManager);
-        void AfterXReport(ICashRegisterInfo device, PostResult result, IViewManager viewManager);
-        void BeforeZReport(ICashRegisterInfo device, decimal cashRest, IUser authUser, IViewManager viewManager);
-        void AfterZReport(ICashRegisterInfo device, PostResult result, IUser authUser, IViewManager viewManager);
     }
 }

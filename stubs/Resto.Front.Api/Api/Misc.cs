@@ -13,18 +13,12 @@ namespace Resto.Front.Api.Exceptions
     {
         public PaymentActionFailedException(string message, bool showMessage = true) : base(message)
         {
-            ShowMessage = showMessage;
         }
-
-        public bool ShowMessage { get; }
     }
 
     /// <summary>Thrown when an entity was changed by someone else since it was read.</summary>
     public class EntityModifiedException : Exception
     {
-        public EntityModifiedException(string message) : base(message)
-        {
-        }
     }
 }
 
@@ -36,10 +30,7 @@ namespace Resto.Front.Api.Attributes
     {
         public PluginLicenseModuleIdAttribute(int moduleId)
         {
-            ModuleId = moduleId;
         }
-
-        public int ModuleId { get; }
     }
 }
 

@@ -33,7 +33,7 @@ namespace Resto.Front.Api.Data.Common
 
     public sealed class EntityChangedEventArgs<T>
     {
-        public EntityChangedEventArgs(T entity, EntityEventType eventType)
+        internal EntityChangedEventArgs(T entity, EntityEventType eventType)
         {
             Entity = entity;
             EventType = eventType;

@@ -58,19 +58,19 @@ namespace Resto.Front.Api.Data.View
 
     public sealed class NumberInputDialogResult : IInputDialogResult
     {
-        public NumberInputDialogResult(decimal number) => Number = number;
+        internal NumberInputDialogResult(decimal number) => Number = number;
         public decimal Number { get; }
     }
 
     public sealed class DecimalInputDialogResult : IInputDialogResult
     {
-        public DecimalInputDialogResult(decimal value) => Decimal = value;
+        internal DecimalInputDialogResult(decimal value) => Decimal = value;
         public decimal Decimal { get; }
     }
 
     public sealed class CardInputDialogResult : IInputDialogResult
     {
-        public CardInputDialogResult(string track2) => Track2 = track2;
+        internal CardInputDialogResult(string track2) => Track2 = track2;
         public string Track2 { get; }
     }
 }
