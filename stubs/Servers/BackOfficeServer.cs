@@ -1,6 +1,8 @@
 // Stand-in for the restaurant back-office server API that the SmartScanner plug-in reads (`resto/api/...`):
-// login with the SHA-1 of the password gives a session key, the assembly charts of a product are served for a
-// valid key, logout ends the key. Logins and charts come from the "backoffice" section of servers.json.
+// login with the SHA-1 of the password gives a session key, the assembly charts of a product valid on a date are
+// served for a valid key (as "preparedCharts": id, assembledProductId, dateFrom, dateTo, items with productId and
+// amount, the fields the plug-in reads), logout ends the key. Logins and charts come from the "backoffice" section
+// of servers.json.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,8 +27,7 @@ namespace Servers
             var own = data["backoffice"] as JObject ?? new JObject();
             foreach (var login in own["logins"] as JArray ?? new JArray())
                 _passwordHashes[(string)login["login"]] = Sha1((string)login["password"]);
-            foreach (JObject chart in own["assemblyCharts"] as JArray ?? new JArray())
-                _charts.Add(Chart(chart));
+            _charts.AddRange((own["assemblyCharts"] as JArray ?? new JArray()).OfType<JObject>());
         }
 
         public ServerResponse Handle(ServerRequest request)
@@ -59,36 +60,10 @@ namespace Servers
                     var charts = new JArray(_charts.Where(c => (Guid)c["assembledProductId"] == productId
                                                               && (DateTime)c["dateFrom"] <= date
                                                               && ((DateTime?)c["dateTo"] == null || date < (DateTime)c["dateTo"])));
-                    return ServerResponse.Json(new JObject { ["assemblyCharts"] = charts, ["preparedCharts"] = charts });
+                    return ServerResponse.Json(new JObject { ["preparedCharts"] = charts });
                 default:
                     return ServerResponse.Text("Unknown method " + request.Path, 404);
             }
-        }
-
-        /// <summary>A chart of the seed ({assembledProductId, dateFrom, dateTo, items: [{productId, amount}]}) in the
-        /// server's full shape: ids, sort weights and the in/middle/out amounts of each item.</summary>
-        private static JObject Chart(JObject seed)
-        {
-            var items = (seed["items"] as JArray ?? new JArray()).Select((item, i) => new JObject
-            {
-                ["id"] = Guid.NewGuid(),
-                ["sortWeight"] = i,
-                ["productId"] = item["productId"],
-                ["productSizeSpecification"] = null,
-                ["storeSpecification"] = null,
-                ["amountIn"] = item["amount"],
-                ["amountMiddle"] = item["amount"],
-                ["amountOut"] = item["amount"],
-                ["amount"] = item["amount"],
-            });
-            return new JObject
-            {
-                ["id"] = seed["id"] ?? Guid.NewGuid(),
-                ["assembledProductId"] = seed["assembledProductId"],
-                ["dateFrom"] = ((DateTime)seed["dateFrom"]).ToString("yyyy-MM-ddTHH:mm:ss"),
-                ["dateTo"] = ((DateTime?)seed["dateTo"])?.ToString("yyyy-MM-ddTHH:mm:ss"),
-                ["items"] = new JArray(items),
-            };
         }
 
         private static string Sha1(string text)

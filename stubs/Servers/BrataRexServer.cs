@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Net;
 using Newtonsoft.Json.Linq;
 
 namespace Servers
@@ -56,8 +55,7 @@ namespace Servers
 
         private ServerResponse Login(ServerRequest request)
         {
-            var form = (request.Body ?? "").Split('&').Select(pair => pair.Split(new[] { '=' }, 2))
-                .ToDictionary(kv => WebUtility.UrlDecode(kv[0]), kv => kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "");
+            var form = request.BodyForm();
             form.TryGetValue("username", out var username);
             if (username == null || !_passwords.TryGetValue(username, out var password) || !form.TryGetValue("password", out var given) || password != given)
                 return Error(401, "Incorrect username or password");
@@ -66,7 +64,7 @@ namespace Servers
                 ["access_token"] = Token(username),
                 ["refresh_token"] = Token("refresh:" + username),
                 ["token_type"] = "bearer",
-            }.ToString());
+            });
         }
 
         private ServerResponse GetLoyalty(JObject body)
@@ -74,7 +72,7 @@ namespace Servers
             var mobile = (string)body["mobile"];
             if (string.IsNullOrEmpty(mobile) || !_customers.TryGetValue(mobile, out var customer))
                 return Error(404, $"User with mobile {mobile} not found");
-            return ServerResponse.Json(customer.ToString());
+            return ServerResponse.Json(customer);
         }
 
         private ServerResponse SetLoyalty(JObject body)
@@ -91,8 +89,7 @@ namespace Servers
             return ServerResponse.Json(new JObject
             {
                 ["message"] = bonuses < 0 ? $"{-bonuses} bonuses written off" : $"{bonuses} bonuses returned",
-                ["bonus_balance"] = balance + bonuses,
-            }.ToString());
+            });
         }
 
         private ServerResponse AddLastOrderMag(JObject body)
@@ -111,7 +108,7 @@ namespace Servers
             {
                 ["status"] = errors.Count == 0 ? "ok" : "partial",
                 ["errors"] = errors,
-            }.ToString());
+            });
         }
 
         private bool Authorized(ServerRequest request)
@@ -124,7 +121,7 @@ namespace Servers
         private static ServerResponse NotAuthorized() => Error(401, "Not authenticated");
 
         private static ServerResponse Error(int status, string detail) =>
-            ServerResponse.Json(new JObject { ["detail"] = detail }.ToString(), status);
+            ServerResponse.Json(new JObject { ["detail"] = detail }, status);
 
         private string Token(string subject)
         {

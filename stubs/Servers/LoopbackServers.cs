@@ -22,8 +22,12 @@ namespace Servers
         public NameValueCollection Headers { get; set; }
         public string Body { get; set; }
 
-        public T BodyAs<T>() => JsonConvert.DeserializeObject<T>(Body);
         public JObject BodyJson() => string.IsNullOrWhiteSpace(Body) ? new JObject() : JObject.Parse(Body);
+
+        /// <summary>The body as an application/x-www-form-urlencoded form.</summary>
+        public Dictionary<string, string> BodyForm() =>
+            (Body ?? "").Split('&').Select(pair => pair.Split(new[] { '=' }, 2))
+                .ToDictionary(kv => WebUtility.UrlDecode(kv[0]), kv => kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "");
     }
 
     public sealed class ServerResponse
@@ -33,7 +37,7 @@ namespace Servers
         public string Body { get; set; } = "";
 
         public static ServerResponse Json(object value, int status = 200) =>
-            new ServerResponse { Status = status, Body = value is string s ? s : JsonConvert.SerializeObject(value) };
+            new ServerResponse { Status = status, Body = JsonConvert.SerializeObject(value) };
 
         public static ServerResponse Text(string text, int status = 200) =>
             new ServerResponse { Status = status, ContentType = "text/plain", Body = text };
@@ -57,13 +61,11 @@ namespace Servers
 
         public int Port { get; }
         public string BaseUrl => $"http://127.0.0.1:{Port}/";
-        public IReadOnlyList<IServerModule> Modules => _modules;
 
         /// <param name="port">0 picks a free loopback port.</param>
-        /// <param name="dataFile">Seed data; servers.json beside this assembly when null.</param>
-        public LoopbackServers(int port = 0, string dataFile = null)
+        public LoopbackServers(int port = 0)
         {
-            dataFile = dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(LoopbackServers).Assembly.Location), "servers.json");
+            var dataFile = Path.Combine(Path.GetDirectoryName(typeof(LoopbackServers).Assembly.Location), "servers.json");
             var data = JObject.Parse(File.ReadAllText(dataFile));
             _modules = typeof(LoopbackServers).Assembly.GetTypes()
                 .Where(t => typeof(IServerModule).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)

@@ -1,5 +1,5 @@
-// Stand-in for the plug-ins' servers: `mono Servers.exe [--port N] [--data FILE]` serves them all on 127.0.0.1
-// until the process is stopped.
+// Stand-in for the plug-ins' servers: `mono Servers.exe [--port N]` serves them all on 127.0.0.1 until the
+// process is stopped.
 using System;
 using System.Threading;
 
@@ -10,14 +10,12 @@ namespace Servers
         public static int Main(string[] args)
         {
             var port = 18080;
-            string data = null;
             for (var i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--port") port = int.Parse(args[++i]);
-                else if (args[i] == "--data") data = args[++i];
             }
 
-            using (var servers = new LoopbackServers(port, data))
+            using (var servers = new LoopbackServers(port))
             {
                 Console.WriteLine($"Servers listening on {servers.BaseUrl}");
                 Thread.Sleep(Timeout.Infinite);

@@ -98,7 +98,7 @@ namespace Servers
                 Purchases = purchases,
             };
             _orders.Add(order);
-            return ServerResponse.Json(new JObject { ["orderId"] = order.Id, ["qr"] = $"SELNOREN:{order.Id}:{order.Total:0.00}" }.ToString());
+            return ServerResponse.Json(new JObject { ["orderId"] = order.Id, ["qr"] = $"SELNOREN:{order.Id}:{order.Total:0.00}" });
         }
 
         private ServerResponse BindCustomer(Order order, JObject body)
@@ -186,9 +186,8 @@ namespace Servers
                 ["total"] = order.Total - discount - order.PointsApplied * rate,
                 ["totalOriginal"] = order.Total,
                 ["selnorenDiscount"] = discount,
-                ["loyaltyCalcStats"] = new JObject { ["customerId"] = order.Customer["id"], ["pointsApplied"] = order.PointsApplied },
                 ["pointCalcResult"] = new JObject { ["availablePoints"] = AvailablePoints(order), ["pointRate"] = rate },
-            }.ToString());
+            });
         }
 
         private Order FindOrder(string id) =>
@@ -200,6 +199,6 @@ namespace Servers
                                            || (!string.IsNullOrEmpty(passId) && (string)c["passId"] == passId));
 
         private static ServerResponse Error(int status, string message) =>
-            ServerResponse.Json(new JObject { ["error"] = message }.ToString(), status);
+            ServerResponse.Json(new JObject { ["error"] = message }, status);
     }
 }

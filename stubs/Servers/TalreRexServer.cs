@@ -66,8 +66,7 @@ namespace Servers
 
         private ServerResponse Token(ServerRequest request)
         {
-            var form = (request.Body ?? "").Split('&').Select(pair => pair.Split(new[] { '=' }, 2))
-                .ToDictionary(kv => Unescape(kv[0]), kv => kv.Length > 1 ? Unescape(kv[1]) : "");
+            var form = request.BodyForm();
             form.TryGetValue("grant_type", out var grantType);
             form.TryGetValue("username", out var username);
             form.TryGetValue("password", out var password);
@@ -78,10 +77,8 @@ namespace Servers
 
             var token = Guid.NewGuid().ToString("N");
             _tokens.Add(token);
-            return ServerResponse.Json(new { access_token = token, token_type = "bearer", expires_in = 86399 });
+            return ServerResponse.Json(new { access_token = token });
         }
-
-        private static string Unescape(string text) => Uri.UnescapeDataString(text.Replace('+', ' '));
 
         private ServerResponse Search(string text)
         {
@@ -119,7 +116,7 @@ namespace Servers
                 return Failed($"Insufficient reward balance: {m.RewardAmount.ToString(CultureInfo.InvariantCulture)} available.");
 
             m.LoyaltyPoints += Math.Round(rewardValue / m.ValueOfOneLoyaltyPoint, 2);
-            return Ok(Guid.NewGuid().ToString("N"));
+            return Ok();
         }
 
         /// <summary>A positive amount pays from the wallet, a negative one returns money to it.</summary>
@@ -130,7 +127,7 @@ namespace Servers
                 return Failed($"Insufficient topup balance: {m.TopupBalance.ToString(CultureInfo.InvariantCulture)} available.");
 
             m.TopupBalance -= amount;
-            return Ok(Guid.NewGuid().ToString("N"));
+            return Ok();
         }
 
         private bool TryMember(string membershipNo, out Member member, out ServerResponse notFound)
@@ -142,8 +139,9 @@ namespace Servers
             return false;
         }
 
-        private static ServerResponse Ok(object result, string message = "") =>
-            ServerResponse.Json(new { Success = true, Message = message, Result = result });
+        /// <summary>Success; the plug-in reads no Result of a consume call, so none is sent then.</summary>
+        private static ServerResponse Ok(object result = null, string message = "") =>
+            ServerResponse.Json(result == null ? (object)new { Success = true, Message = message } : new { Success = true, Message = message, Result = result });
 
         private static ServerResponse Failed(string message) =>
             ServerResponse.Json(new { Success = false, Message = message });

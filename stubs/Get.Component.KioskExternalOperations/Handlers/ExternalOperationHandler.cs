@@ -9,40 +9,30 @@ using Newtonsoft.Json.Converters;
 
 namespace Get.Component.KioskExternalOperations.Handlers
 {
-    public class ExternalOperationHandler
+    internal static class ExternalOperationHandler
     {
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             Converters = { new VersionConverter(), new StringEnumConverter() }
         };
 
-        private readonly Type _processorType;
-        private readonly MethodInfo _operation;
-
-        public ExternalOperationHandler(Type processorType, MethodInfo operation)
-        {
-            _processorType = processorType;
-            _operation = operation;
-        }
-
         /// <summary>
         /// JSON request in; the JSON response, "error &lt;code&gt;: &lt;message&gt;" for an
         /// <see cref="ExternalOperationException"/>, or "error: &lt;message&gt;" for any other failure out.
         /// </summary>
-        public string Handle(string requestJson)
+        public static string Handle(MethodInfo operation, string name, string requestJson)
         {
-            var processor = ExternalOperationInstanceFactory.CreateInstance?.Invoke(_processorType)
+            var processor = ExternalOperationInstanceFactory.CreateInstance?.Invoke(operation.DeclaringType)
                 ?? throw new InvalidOperationException("ExternalOperationInstanceFactory.CreateInstance gives no processor");
-            var implementation = processor.GetType().GetMethod(_operation.Name, new[] { _operation.GetParameters()[0].ParameterType });
+            var requestType = operation.GetParameters()[0].ParameterType;
+            var implementation = processor.GetType().GetMethod(operation.Name, new[] { requestType });
             if (implementation?.GetCustomAttribute<MethodNotImplementedAttribute>() != null)
-                return $"error: operation {_operation.Name.Substring(0, _operation.Name.Length - "Operation".Length)} is not supported";
+                return $"error: operation {name} is not supported";
 
             try
             {
-                var request = JsonConvert.DeserializeObject(string.IsNullOrWhiteSpace(requestJson) ? "{}" : requestJson,
-                    _operation.GetParameters()[0].ParameterType, Settings);
-                var response = _operation.Invoke(processor, new[] { request });
-                return JsonConvert.SerializeObject(response, Settings);
+                var request = JsonConvert.DeserializeObject(string.IsNullOrWhiteSpace(requestJson) ? "{}" : requestJson, requestType, Settings);
+                return JsonConvert.SerializeObject(operation.Invoke(processor, new[] { request }), Settings);
             }
             catch (TargetInvocationException e) when (e.InnerException is ExternalOperationException x)
             {

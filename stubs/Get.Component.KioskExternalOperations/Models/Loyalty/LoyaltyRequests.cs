@@ -1,5 +1,6 @@
 // Stand-in for the maker's kiosk-operations component: the loyalty operations' requests, with the constructors
-// and members the plug-ins use.
+// the plug-in calls and the properties it reads (a constructor argument it never reads is not kept; the host's
+// `extop` fills the rest from JSON through the constructors).
 using System;
 using Get.Component.KioskExternalOperations.Enums;
 
@@ -11,14 +12,10 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty.Requests
         {
             KioskPluginVersion = kioskPluginVersion;
             MinimalSupportedKioskPluginVersion = minimalSupportedKioskPluginVersion;
-            KioskPluginName = kioskPluginName;
-            KioskId = kioskId;
         }
 
         public Version KioskPluginVersion { get; }
         public Version MinimalSupportedKioskPluginVersion { get; }
-        public string KioskPluginName { get; }
-        public Guid KioskId { get; }
     }
 
     public class LoyaltyCheckGuestRequest
@@ -40,12 +37,10 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty.Requests
         public LoyaltyIdentifyGuestRequest(string identifier, IdentifierType identifierType, Guid orderId)
         {
             Identifier = identifier;
-            IdentifierType = identifierType;
             OrderId = orderId;
         }
 
         public string Identifier { get; }
-        public IdentifierType IdentifierType { get; }
         public Guid OrderId { get; }
     }
 
@@ -65,15 +60,9 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty.Requests
     {
         public LoyaltyHoldAuthRequest(string customerId, string walletId, string lockCode, Guid orderId)
         {
-            CustomerId = customerId;
-            WalletId = walletId;
-            LockCode = lockCode;
             OrderId = orderId;
         }
 
-        public string CustomerId { get; }
-        public string WalletId { get; }
-        public string LockCode { get; }
         public Guid OrderId { get; }
     }
 
@@ -82,19 +71,13 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty.Requests
         /// <param name="paymentSum">In minor currency units.</param>
         public LoyaltyHoldPaymentRequest(string customerId, Guid orderId, int paymentSum, string lockCode, Guid walletId, string paymentSystemKey)
         {
-            CustomerId = customerId;
             OrderId = orderId;
             PaymentSum = paymentSum;
-            LockCode = lockCode;
-            WalletId = walletId;
             PaymentSystemKey = paymentSystemKey;
         }
 
-        public string CustomerId { get; }
         public Guid OrderId { get; }
         public int PaymentSum { get; }
-        public string LockCode { get; }
-        public Guid WalletId { get; }
         public string PaymentSystemKey { get; }
     }
 
