@@ -173,8 +173,8 @@ namespace Get.Front.TalreRex.Helpers
 				}
 
 				// Every open order in the same group gets its own entry with loyalty and top-up
-				// requests cleared; the record returned is this order's.
-				foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).ToList())
+				// requests cleared; this order's comes last, so it is the record returned.
+				foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).OrderBy(o => o.Id.Equals(order.Id)).ToList())
 				{
 					customData = new CustomData
 					{
@@ -188,7 +188,6 @@ namespace Get.Front.TalreRex.Helpers
 					};
 					_customDataService.AddOrUpdate(customData);
 				}
-				customData.OrderId = order.Id;
 			}
 
 			// Order numbers can differ from the stored one after a split or a group lookup; the
