@@ -30,7 +30,8 @@ namespace Get.Component.PluginConfigManager
             _pluginName = pluginName;
             _parameters = parameters.Cast<IParameterValue>().Select(p => p.Copy()).ToList();
 
-            if (File.Exists(path))
+            var isComplete = File.Exists(path);
+            if (isComplete)
             {
                 try
                 {
@@ -45,7 +46,6 @@ namespace Get.Component.PluginConfigManager
                 }
             }
 
-            var isComplete = File.Exists(path);
             foreach (var parameter in _parameters)
             {
                 if (!_file.TryGetValue(parameter.Name, out var token))

@@ -36,9 +36,7 @@ namespace Servers
 
         public ServerResponse Handle(ServerRequest request)
         {
-            // 005 joins the base address and "/login", so a root address gives "//login".
-            var path = "/" + request.Path.TrimStart('/');
-            switch (path)
+            switch (request.Path)
             {
                 case "/login" when request.Method == "POST":
                     return Login(request);

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -16,7 +17,8 @@ namespace Servers
     public sealed class ServerRequest
     {
         public string Method { get; set; }
-        /// <summary>The path without the query, starting with '/'.</summary>
+        /// <summary>The path without the query, starting with '/'; a run of slashes counts as one (the plug-ins
+        /// join their base address and path as text, which may double the slash).</summary>
         public string Path { get; set; }
         public NameValueCollection Query { get; set; }
         public NameValueCollection Headers { get; set; }
@@ -108,7 +110,7 @@ namespace Servers
                 var request = new ServerRequest
                 {
                     Method = context.Request.HttpMethod,
-                    Path = context.Request.Url.AbsolutePath,
+                    Path = Regex.Replace(context.Request.Url.AbsolutePath, "/{2,}", "/"),
                     Query = context.Request.QueryString,
                     Headers = context.Request.Headers,
                     Body = body,

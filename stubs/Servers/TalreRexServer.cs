@@ -42,11 +42,9 @@ namespace Servers
 
         public ServerResponse Handle(ServerRequest request)
         {
-            // The plug-in joins its base address and the path as text, which may double the slash.
-            var path = Regex.Replace(request.Path, "/{2,}", "/");
-            if (path.Equals("/token", StringComparison.OrdinalIgnoreCase))
+            if (request.Path.Equals("/token", StringComparison.OrdinalIgnoreCase))
                 return request.Method == "POST" ? Token(request) : null;
-            if (!path.StartsWith("/api/Sentinel/", StringComparison.OrdinalIgnoreCase))
+            if (!request.Path.StartsWith("/api/Sentinel/", StringComparison.OrdinalIgnoreCase))
                 return null;
 
             var auth = request.Headers?["Authorization"] ?? "";
@@ -54,7 +52,7 @@ namespace Servers
                 return ServerResponse.Json(new { Message = "Authorization has been denied for this request." }, 401);
 
             var body = request.BodyJson();
-            switch (path.Substring("/api/Sentinel/".Length).ToLowerInvariant())
+            switch (request.Path.Substring("/api/Sentinel/".Length).ToLowerInvariant())
             {
                 case "getcustomersearchonefield": return Search((string)body["SearchText"]);
                 case "getcustomerrewardandtopupbalancebymembershipno": return Balance((string)body["MembershipNo"]);

@@ -32,7 +32,6 @@ namespace Plugins.Tests
             ConfigsDirectory = Path.Combine(Path.GetTempPath(), "plugin-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(ConfigsDirectory);
             var config = File.ReadAllText(Path.Combine(baseDir, "host", "configs", configFileName))
-                             .Replace("http://127.0.0.1:18080/", Servers.BaseUrl)
                              .Replace("http://127.0.0.1:18080", Servers.BaseUrl.TrimEnd('/'));
             File.WriteAllText(Path.Combine(ConfigsDirectory, configFileName), editConfig == null ? config : editConfig(config));
 

@@ -45,8 +45,7 @@ namespace Resto.Front.Api.Host
                 return number - 1;
             }
 
-            var byText = options.ToList().FindIndex(o => string.Equals(o, answer, StringComparison.OrdinalIgnoreCase));
-            return byText;
+            return options.ToList().FindIndex(o => string.Equals(o, answer, StringComparison.OrdinalIgnoreCase));
         }
 
         public IInputDialogResult ShowInputDialog(string title, InputDialogTypes type, decimal? initialValue = null)

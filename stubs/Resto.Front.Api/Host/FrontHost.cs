@@ -264,12 +264,8 @@ namespace Resto.Front.Api.Host
         private void PayScreen()
         {
             var order = OpenCurrentOrder();
-            var errors = _notifications.NavigatingToPaymentScreenEvent.Fire((order, _pointOfSale, _operations, _viewManager, new NavigatingToPaymentScreenContext()));
-            var cancel = errors.OfType<OperationCanceledException>().FirstOrDefault();
-            ReportHandlerErrors(errors.Where(e => !(e is OperationCanceledException)));
-            if (cancel != null)
+            if (Cancelled("navigation", _notifications.NavigatingToPaymentScreenEvent.Fire((order, _pointOfSale, _operations, _viewManager, new NavigatingToPaymentScreenContext()))))
             {
-                Console.Out.WriteLine($"[navigation cancelled] {cancel.Message}");
                 return;
             }
 
@@ -282,10 +278,11 @@ namespace Resto.Front.Api.Host
             var order = OpenCurrentOrder();
             var (paymentType, sum) = ParsePaymentArguments(arguments);
             var amount = sum ?? Math.Max(0m, order.ResultSum - order.Payments.Sum(p => p.Sum));
+            var processor = ProcessorOf(paymentType);
             try
             {
                 // A cashier's payment of a plug-in payment system: the plug-in collects its data first (and may refuse).
-                ProcessorOf(paymentType)?.CollectData(order.Id, paymentType.Id, _operations.DefaultUser, _operations.Data.ReceiptPrinter, _viewManager, new PaymentDataContext());
+                processor?.CollectData(order.Id, paymentType.Id, _operations.DefaultUser, _operations.Data.ReceiptPrinter, _viewManager, new PaymentDataContext());
             }
             catch (Exception e)
             {
@@ -295,7 +292,6 @@ namespace Resto.Front.Api.Host
 
             var item = _operations.AddPayment(order, paymentType, amount, PaymentStatus.New, false);
             Console.Out.WriteLine($"payment {paymentType.Name} {Format(amount)} added to order #{order.Number}");
-            var processor = ProcessorOf(paymentType);
             if (processor != null)
             {
                 try
@@ -391,8 +387,7 @@ namespace Resto.Front.Api.Host
             order.Status = OrderStatus.Closed;
             order.CloseTime = DateTime.Now;
             _operations.Touch(order);
-            _operations.CurrentOrder = null;
-            _screen = null;
+            LeaveIfCurrent(order);
             Console.Out.WriteLine($"order #{order.Number} closed");
             FireOrderChanged(order, EntityEventType.Updated);
         }
@@ -450,23 +445,14 @@ namespace Resto.Front.Api.Host
                 throw new InvalidOperationException($"order #{order.Number} is already deleted");
             }
 
-            var errors = _notifications.BeforeDeleteOrderEvent.Fire((order, _operations.DefaultUser, _viewManager));
-            var cancel = errors.OfType<OperationCanceledException>().FirstOrDefault();
-            ReportHandlerErrors(errors.Where(e => !(e is OperationCanceledException)));
-            if (cancel != null)
+            if (Cancelled("delete", _notifications.BeforeDeleteOrderEvent.Fire((order, _operations.DefaultUser, _viewManager))))
             {
-                Console.Out.WriteLine($"[delete cancelled] {cancel.Message}");
                 return;
             }
 
             order.Status = OrderStatus.Deleted;
             _operations.Touch(order);
-            if (_operations.CurrentOrder == order)
-            {
-                _operations.CurrentOrder = null;
-                _screen = null;
-            }
-
+            LeaveIfCurrent(order);
             Console.Out.WriteLine($"order #{order.Number} deleted");
             FireOrderChanged(order, EntityEventType.Updated);
         }
@@ -504,12 +490,7 @@ namespace Resto.Front.Api.Host
             order.Items = new List<IOrderRootItem>();
             order.Status = OrderStatus.Deleted;
             _operations.Touch(order);
-            if (_operations.CurrentOrder == order)
-            {
-                _operations.CurrentOrder = null;
-                _screen = null;
-            }
-
+            LeaveIfCurrent(order);
             Console.Out.WriteLine($"order #{order.Number} split by cash registers into {string.Join(", ", parts.Select(p => "#" + p.Number))}");
             ReportHandlerErrors(_notifications.OrderSplittedEvent.Fire((order, parts.Select(p => p.Id).ToArray(), _operations.DefaultUser)));
         }
@@ -532,27 +513,22 @@ namespace Resto.Front.Api.Host
                 TableNumberLocalized = chequeOrder.Tables.FirstOrDefault()?.Number.ToString(CultureInfo.InvariantCulture)
             };
             var device = _operations.Data.CashRegister;
-            var processors = _operations.ChequeProcessors.ToList();
             var afterCheque = new List<Document>();
-            foreach (var processor in processors)
+            var before = EachChequeProcessor(processor =>
             {
-                try
-                {
 #if LEGACY_CHEQUE_CONTRACT
-                    var before = processor.BeforeDoCheckAction(task, device, new Data.Device.CashRegisterChequeExtensions(), _viewManager);
-                    if (before?.AfterCheque != null)
-                    {
-                        afterCheque.AddRange(before.AfterCheque);
-                    }
-#else
-                    processor.BeforeDoChequeAction(task, device, new Data.Device.CashRegisterChequeExtensions(), _viewManager);
-#endif
-                }
-                catch (Exception e)
+                var beforeResult = processor.BeforeDoCheckAction(task, device, new Data.Device.CashRegisterChequeExtensions(), _viewManager);
+                if (beforeResult?.AfterCheque != null)
                 {
-                    Console.Out.WriteLine($"[cheque error] {e.Message}");
-                    return false;
+                    afterCheque.AddRange(beforeResult.AfterCheque);
                 }
+#else
+                processor.BeforeDoChequeAction(task, device, new Data.Device.CashRegisterChequeExtensions(), _viewManager);
+#endif
+            }, stopOnError: true);
+            if (!before)
+            {
+                return false;
             }
 
             var result = PrintCheque(chequeOrder, isRefund ? "REFUND" : "SALE", isRefund ? sourceOrder : null);
@@ -561,19 +537,33 @@ namespace Resto.Front.Api.Host
                 _operations.Print(_operations.Data.ReceiptPrinter, document);
             }
 
-            foreach (var processor in processors)
+#if LEGACY_CHEQUE_CONTRACT
+            EachChequeProcessor(processor => processor.AfterDoCheckAction(task, result, device, _viewManager), stopOnError: false);
+#else
+            EachChequeProcessor(processor => processor.AfterDoChequeAction(task, result, device, _operations, _viewManager), stopOnError: false);
+#endif
+            return true;
+        }
+
+        /// <summary>
+        /// Calls a hook of every registered cheque processor, telling each failure; with
+        /// <paramref name="stopOnError"/> the first failure ends the calls and gives false.
+        /// </summary>
+        private bool EachChequeProcessor(Action<IChequeTaskProcessor> hook, bool stopOnError)
+        {
+            foreach (var processor in _operations.ChequeProcessors.ToList())
             {
                 try
                 {
-#if LEGACY_CHEQUE_CONTRACT
-                    processor.AfterDoCheckAction(task, result, device, _viewManager);
-#else
-                    processor.AfterDoChequeAction(task, result, device, _operations, _viewManager);
-#endif
+                    hook(processor);
                 }
                 catch (Exception e)
                 {
                     Console.Out.WriteLine($"[cheque error] {e.Message}");
+                    if (stopOnError)
+                    {
+                        return false;
+                    }
                 }
             }
 
@@ -623,32 +613,13 @@ namespace Resto.Front.Api.Host
                 TableNumberLocalized = order.Tables.FirstOrDefault()?.Number.ToString(CultureInfo.InvariantCulture)
             };
             var device = _operations.Data.CashRegister;
-            var processors = _operations.ChequeProcessors.ToList();
-            foreach (var processor in processors)
+            if (!EachChequeProcessor(processor => processor.BeforeDoFfd11CorrectionOnPaymentOrderAction(task, device, _viewManager), stopOnError: true))
             {
-                try
-                {
-                    processor.BeforeDoFfd11CorrectionOnPaymentOrderAction(task, device, _viewManager);
-                }
-                catch (Exception e)
-                {
-                    Console.Out.WriteLine($"[cheque error] {e.Message}");
-                    return;
-                }
+                return;
             }
 
             var result = PrintCheque(order, "CORRECTION", null);
-            foreach (var processor in processors)
-            {
-                try
-                {
-                    processor.AfterDoFfd11CorrectionOnPaymentOrderAction(task, result, device, _viewManager);
-                }
-                catch (Exception e)
-                {
-                    Console.Out.WriteLine($"[cheque error] {e.Message}");
-                }
-            }
+            EachChequeProcessor(processor => processor.AfterDoFfd11CorrectionOnPaymentOrderAction(task, result, device, _viewManager), stopOnError: false);
 #endif
         }
 
@@ -782,6 +753,19 @@ namespace Resto.Front.Api.Host
             ReportHandlerErrors(_notifications.OrderChangedEvent.Fire(new EntityChangedEventArgs<IOrder>(order, eventType)));
         }
 
+        /// <summary>Reports the handlers' errors; true (told) when one of them cancelled the operation.</summary>
+        private bool Cancelled(string operation, List<Exception> errors)
+        {
+            var cancel = errors.OfType<OperationCanceledException>().FirstOrDefault();
+            ReportHandlerErrors(errors.Where(e => !(e is OperationCanceledException)));
+            if (cancel != null)
+            {
+                Console.Out.WriteLine($"[{operation} cancelled] {cancel.Message}");
+            }
+
+            return cancel != null;
+        }
+
         private void ReportHandlerErrors(IEnumerable<Exception> errors)
         {
             foreach (var error in errors)
@@ -793,6 +777,15 @@ namespace Resto.Front.Api.Host
         private static void HostError(string message)
         {
             Console.Out.WriteLine($"[error] host: {message}");
+        }
+
+        private void LeaveIfCurrent(Order order)
+        {
+            if (_operations.CurrentOrder == order)
+            {
+                _operations.CurrentOrder = null;
+                _screen = null;
+            }
         }
 
         private Order OpenCurrentOrder()
@@ -843,15 +836,7 @@ namespace Resto.Front.Api.Host
 
         private void SetProcessed(Order order, Guid paymentId)
         {
-            order.Payments = order.Payments.Select(p => p.Id != paymentId ? p : new PaymentItem
-            {
-                Id = p.Id,
-                Sum = p.Sum,
-                Type = p.Type,
-                Status = PaymentStatus.Processed,
-                IsPrepay = p.IsPrepay,
-                IsExternal = ((PaymentItem)p).IsExternal
-            }).ToList();
+            order.Payments = order.Payments.Select(p => p.Id != paymentId ? p : ((PaymentItem)p).With(status: PaymentStatus.Processed)).ToList();
             _operations.Touch(order);
         }
 

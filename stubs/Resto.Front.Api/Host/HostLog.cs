@@ -15,6 +15,7 @@ namespace Resto.Front.Api.Host
         public HostLog(string logsDirectory, string name)
         {
             _directory = logsDirectory;
+            Directory.CreateDirectory(logsDirectory);
             SetName(name);
         }
 
@@ -46,7 +47,6 @@ namespace Resto.Front.Api.Host
             var line = $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)} {level} {message}";
             lock (_sync)
             {
-                Directory.CreateDirectory(_directory);
                 File.AppendAllText(_path, line + Environment.NewLine);
             }
 

@@ -58,14 +58,6 @@ namespace Resto.Front.Api.Host
 
             return errors;
         }
-
-        public void Clear()
-        {
-            lock (_observers)
-            {
-                _observers.Clear();
-            }
-        }
     }
 
     internal sealed class HostNotifications : INotificationService

@@ -272,7 +272,7 @@ namespace Resto.Front.Api.Host
             {
                 var current = (PaymentItem)hostOrder.Payments.FirstOrDefault(p => p.Id == paymentItem.Id)
                     ?? throw new InvalidOperationException($"Payment {paymentItem.Id} is not in order #{hostOrder.Number}.");
-                var changed = new PaymentItem { Id = current.Id, Sum = Math.Min(Math.Max(sum, minSum), maxSum), Type = current.Type, Status = current.Status, IsPrepay = current.IsPrepay, IsExternal = current.IsExternal };
+                var changed = current.With(sum: Math.Min(Math.Max(sum, minSum), maxSum));
                 hostOrder.Payments = hostOrder.Payments.Select(p => p.Id == changed.Id ? changed : p).ToList();
                 Touch(hostOrder);
             }

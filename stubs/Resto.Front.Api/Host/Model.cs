@@ -195,6 +195,15 @@ namespace Resto.Front.Api.Host
         public PaymentStatus Status { get; set; }
         public bool IsPrepay { get; set; }
         public bool IsExternal { get; set; }
+
+        /// <summary>A copy with the given sum or status; the order gets the copy in place of this item.</summary>
+        public PaymentItem With(decimal? sum = null, PaymentStatus? status = null)
+        {
+            var copy = (PaymentItem)MemberwiseClone();
+            copy.Sum = sum ?? Sum;
+            copy.Status = status ?? Status;
+            return copy;
+        }
     }
 
     internal sealed class DiscountItem : IDiscountItem
