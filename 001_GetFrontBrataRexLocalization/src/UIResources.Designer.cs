@@ -191,7 +191,7 @@ namespace Get.Front.BrataRex.Localization {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Ошибка при попытке оплаты {0}.
+        ///   Ищет локализованную строку, похожую на Ошибка при попытке оплаты.
         /// </summary>
         public static string PayError {
             get {

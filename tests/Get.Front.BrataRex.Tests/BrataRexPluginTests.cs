@@ -158,7 +158,7 @@ namespace Get.Front.BrataRex.Tests
 
                 Assert.True(output.IndexOf("SALE cheque") < output.IndexOf(string.Format(UIResources.CafeSessionReportData, Bonus)));
                 Assert.Contains("=70", output);
-                Assert.StartsWith("https://ofd.ru/rec7701000001/0010670000000001/9999078900000001/1/",
+                Assert.StartsWith("https://ofd.ru/rec/7701000001/0010670000000001/9999078900000001/1/",
                     (string)host.Servers.Module<BrataRexServer>().Orders.Single()["receipt_link"]);
             }
         }

@@ -434,7 +434,7 @@ namespace Get.Front.BrataRex.Localization.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Ошибка при попытке оплаты {0}.
+        ///   Ищет локализованную строку, похожую на Ошибка при попытке оплаты.
         /// </summary>
         internal static string PayError {
             get {

@@ -73,7 +73,7 @@ namespace Get.Front.BrataRex.Core {
 
             // ссылку на чек из ОФД можно получить только имея ИНН юрлица(\РНМ в Резто), 
             // сериализатор из ответа на запрос кассы получается всегда пустой - мы не может его получить 
-            string chequeLink = $"https://ofd.ru/rec{host.RegistrationNumber}/" +
+            string chequeLink = $"https://ofd.ru/rec/{host.RegistrationNumber}/" +
                 $"{cashRegisterResult.SerialNumber}/{cashRegisterResult.FnSerialNumber}/" +
                 $"{cashRegisterResult.SaleNumber}/" +
                 $"{cashRegisterResult.DocumentSign}";
