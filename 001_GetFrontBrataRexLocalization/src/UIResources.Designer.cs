@@ -25,7 +25,7 @@ namespace Get.Front.BrataRex.Localization {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceManager, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Get.Front.BrataRex.Localization.Properties.Resources", typeof(UIResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Get.Front.BrataRex.Localization.UIResources", typeof(UIResources).Assembly);
                     resourceManager = temp;
                 }
                 return resourceManager;
