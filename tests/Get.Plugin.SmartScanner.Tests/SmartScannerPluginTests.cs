@@ -196,6 +196,20 @@ namespace Get.Plugin.SmartScanner.Tests
         }
 
         [Fact]
+        public void EmptyBackOfficePassword_ToldAndMenuNotExported()
+        {
+            using (var host = Start(edit: c => { c["PasswordServerApi"] = ""; return c; }))
+            {
+                var output = host.Run("button menu SmartScannerPlugin", "1");
+                Thread.Sleep(1000);
+                output += host.TakeOutput();
+
+                Assert.Contains("Некорректные значения: PasswordServerApi", output);
+                Assert.Null(host.Servers.Module<SmartScannerServer>().Menu);
+            }
+        }
+
+        [Fact]
         public void MissingAppFile_Told()
         {
             using (var host = Start(edit: c => { c["SmartScannerAppPath"] = "/nonexistent/WriteOffClient"; return c; }))

@@ -345,10 +345,9 @@ namespace Get.Plugin.SmartScanner.Helpers
             {
                 var config = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                // The scanner app path is checked as stored, without the fallback or normalisation
-                // that SmartScannerAppPath applies.
-                string smartScannerAppPath = config.ConfigManager
-            .GetParameter<string>(PluginConfigHelper.SmartScannerAppPathName)?.Value;
+                // The scanner app path is checked as SmartScannerAppPath gives it at runtime, with
+                // its fallback and normalisation.
+                string smartScannerAppPath = SmartScannerAppPath;
 
                 int timeout = config.ConfigManager
                     .GetParameter<int>(PluginConfigHelper.MenuExportTimeoutMinutesName)?.Value ?? 0;
@@ -357,7 +356,7 @@ namespace Get.Plugin.SmartScanner.Helpers
                     errors.Add(nameof(BaseAddressServerApi));
                 if (string.IsNullOrEmpty(LoginServerApi))
                     errors.Add(nameof(LoginServerApi));
-                if (PasswordServerApi == null)
+                if (string.IsNullOrEmpty(PasswordServerApi))
                     errors.Add(nameof(PasswordServerApi));
                 if (string.IsNullOrEmpty(BaseAddress))
                     errors.Add(nameof(BaseAddress));

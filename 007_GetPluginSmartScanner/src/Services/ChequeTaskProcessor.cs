@@ -158,15 +158,16 @@ namespace Get.Plugin.SmartScanner.Services
                 var saleNumber = cashRegisterResult.SaleNumber ?? cashRegisterResult.DocumentNumber;
                 _logger.Info($"Fiscal receipt number: {(saleNumber.HasValue ? saleNumber.ToString() : "null")}");
 
-                if (!saleNumber.HasValue)
-                {
-                    _logger.Info("The fiscal document number is missing or null.");
-                    PluginContext.Operations.AddErrorMessage("Номер фискального документа отсутствует!", SmartScannerPlugin.PluginName);
-                    return;
-                }
-                
                 // The explicit cast narrows the value to the int that SendFdnAsync takes.
-                fiscalSaleNumber = (int)saleNumber.Value;
+                fiscalSaleNumber = (int?)saleNumber;
+            }
+
+            // A result that is null or not a cash register result has no number either.
+            if (!fiscalSaleNumber.HasValue)
+            {
+                _logger.Info("The fiscal document number is missing or null.");
+                PluginContext.Operations.AddErrorMessage("Номер фискального документа отсутствует!", SmartScannerPlugin.PluginName);
+                return;
             }
             
             // This blocks on the async call, so the hook waits for the server's reply before it
