@@ -76,6 +76,18 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Tests
         }
 
         [Fact]
+        public void Settings_EditorHidesTheAuthorizationToken()
+        {
+            using (var host = Start())
+            {
+                var output = host.Run(SettingsButton, "Authorization=Bearer selnoren-new-token", "");
+                Assert.Contains("  Authorization = ******", output);
+                Assert.Contains("Settings saved: Authorization = ******", output);
+                Assert.DoesNotContain("Bearer", output);
+            }
+        }
+
+        [Fact]
         public void Kiosk_PhoneGuestGetsDiscountAndPaysWithPoints()
         {
             using (var host = Start())

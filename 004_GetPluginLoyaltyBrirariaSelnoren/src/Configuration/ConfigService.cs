@@ -43,7 +43,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         public readonly ConfigParameter<string> XCashID = new ConfigParameter<string>(PluginConfigHelper.XCashIDName, string.Empty, false, false);
         public readonly ConfigParameter<string> XStoreID = new ConfigParameter<string>(PluginConfigHelper.XStoreIDName, string.Empty, false, false);
         public readonly ConfigParameter<string> XMerchantID = new ConfigParameter<string>(PluginConfigHelper.XMerchantIDName, string.Empty, false, false);
-        public readonly ConfigParameter<string> AuthorizationToken = new ConfigParameter<string>(PluginConfigHelper.AuthorizationTokenName, string.Empty, false, false);
+        public readonly ConfigParameter<string> AuthorizationToken = new ConfigParameter<string>(PluginConfigHelper.AuthorizationTokenName, string.Empty, true, false);
         /// <summary>
         /// The default is the first discount type the front returns, or null if there are none; the
         /// option list starts empty.

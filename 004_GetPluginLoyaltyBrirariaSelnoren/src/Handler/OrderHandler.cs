@@ -131,8 +131,8 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
                 return;
             }
 
-            // A storno order refunds the original order's id on the service, but the storno's own
-            // id is the one recorded as refunded.
+            // A storno order refunds the original order's id on the service, and that id is the one
+            // recorded as refunded.
             var idToRefund = order.StornedOrderId ?? order.Id;
 
             var refundRequest = new MarkAsClosedOrRefundRequest(Amount: externalData.PointsRecalculateResponse.Total);
@@ -140,7 +140,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
             if (_apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.Refunds(idToRefund), refundRequest).Result)
             {
                 Resto.Front.Api.PluginContext.Log.Info($"Order #{order.Number}[{order.Id} successfully returned and sent to the SELNOREN server.");
-                _refundedOrdersIds.Add(order.Id);
+                _refundedOrdersIds.Add(idToRefund);
             }
             else
             {

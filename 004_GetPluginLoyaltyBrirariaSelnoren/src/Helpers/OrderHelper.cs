@@ -107,10 +107,9 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
 
                         foreach (var modifier in compoundItem.CommonModifiers)
                         {
-                            // Common modifiers are linked to the primary component's id, not to
-                            // the compound item's own id, so their parentItemId differs from the
+                            // Common modifiers are linked to the compound item's own id, the
                             // productItemId of the compound line.
-                            AddModifierPurchase(purchases, modifier, primaryComponent.Id, order);
+                            AddModifierPurchase(purchases, modifier, compoundItem.Id, order);
                         }
                     }
                 }

@@ -407,7 +407,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             var postOrderRequest = new PosOrdersRequest(
                 realOrder.Id.ToString(),
                 realOrder.Number.ToString(),
-                tempOrder.ResultSum,
+                tempOrder.ResultSum - _orderHelper.CalculateTotalMarkup(tempOrder.AppliedDiscounts),
                 purchases,
                 tempOrder.Tables.FirstOrDefault().Number);
 
