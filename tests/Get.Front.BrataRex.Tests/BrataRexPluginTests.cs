@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using Get.Front.BrataRex.Localization;
 using Get.Front.BrataRex.Services;
 using Plugins.Tests;
@@ -206,6 +209,30 @@ namespace Get.Front.BrataRex.Tests
                 Assert.Contains(UIResources.IncorrectCardFormat, host.Run("button BrataRex", "1", "12345#"));
                 Assert.Contains("User with mobile 79990000000 not found", host.Run("button BrataRex", "1", "79990000000#"));
                 Assert.Contains(UIResources.AddGuest, host.Run("button BrataRex"));
+            }
+        }
+
+        [Fact]
+        public void AddGuest_ServiceNotAnsweringInTimeIsToldAsNoConnection()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port;
+                using (var host = Start(c => Regex.Replace(c, "\"BaseUrl\": \"[^\"]*\"", "\"BaseUrl\": \"" + url + "\"")))
+                {
+                    host.Run("order new");
+
+                    var output = host.Run("button BrataRex", "1", Card);
+
+                    Assert.Contains(UIResources.ErrorReceivingDataFromServiceCheckConnectionAndSettings, output);
+                    Assert.Contains(UIResources.UnableFindOrAddGuest, output);
+                }
+            }
+            finally
+            {
+                silent.Stop();
             }
         }
 

@@ -81,7 +81,7 @@ namespace Get.Front.BrataRex.Services
                     return await _httpCallHelper.ProcessResponse<TResult>(responseMessage).ConfigureAwait(false);
                 }
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
             {
                 _log.Error(ex);
                 PluginContext.Operations.AddErrorMessage(string.Format(UIResources.ErrorReceivingDataFromServiceCheckConnectionAndSettings, CoreData.LoyaltyServiceName),
@@ -125,7 +125,7 @@ namespace Get.Front.BrataRex.Services
                     return await _httpCallHelper.ProcessResponse<TResult>(responseMessage).ConfigureAwait(false);
                 }
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
             {
                 _log.Error(ex);
                 PluginContext.Operations.AddErrorMessage("Не удалось получить ответ от сервиса лояльности " + CoreData.LoyaltyServiceName + ". Проверьте подключение к интернету и корректность введенных данных в настройках плагина.",
