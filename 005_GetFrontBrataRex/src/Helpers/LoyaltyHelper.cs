@@ -33,7 +33,7 @@ namespace Get.Front.BrataRex.Helpers {
                 List<Item> orderItems = new List<Item>();
                 var itemsServiceResultSum = decimal.Zero;
                 var itemsResultSum = decimal.Zero;
-                foreach (var orderItem in order.Items) {
+                foreach (var orderItem in order.Items.Where(i => !i.Deleted)) {
                     // Обработка позиции заказа.
                     if (orderItem is IOrderProductItem orderProductItem) {
                         // SingleOrDefault is safe here because each code is removed before being
