@@ -79,12 +79,12 @@ namespace Get.Front.BrataRex.Helpers {
                 _log.Info($"Scanned card:\"{cardInfo.Track2}\"");
             }
 
-            // The match must start with 8, +7 or 7 and end with '#'; the later length check of 12
-            // keeps only 11-character numbers plus '#'. For example "79161234567#" passes and
-            // yields "79161234567", while "+7916123456#" is also 12 long and keeps its plus sign.
+            // The match must start with 8, +7 or 7 and end with '#'; the later length check of 12,
+            // without a leading plus, keeps only 11-digit numbers plus '#'. For example
+            // "79161234567#" and "+79161234567#" both pass and yield "79161234567".
             Regex reg = new Regex(@"^(8|\+7|7)[0-9]{7,10}\#");
             var match = reg.Match(cardInfo.Track2);
-            if (!match.Success || match.Value.Length != 12) {
+            if (!match.Success || match.Value.TrimStart('+').Length != 12) {
                 tuple.VM.ShowErrorPopup(UIResources.IncorrectCardFormat);
                 _log.Error("Incorrect loyalty card format.");
                 getLoyaltyResponse = null;
@@ -92,7 +92,7 @@ namespace Get.Front.BrataRex.Helpers {
             }
 
             GetLoyaltyRequest getLoyaltyRequest = new GetLoyaltyRequest {
-                Mobile = match.Value.Replace("#", string.Empty),
+                Mobile = match.Value.Replace("#", string.Empty).TrimStart('+'),
             };
             // A null response means no guest was found, or the call failed; both cases show the
             // same popup.

@@ -66,13 +66,13 @@ namespace Get.Front.BrataRex.Helpers {
         }
 
         /// <summary>
-        /// Every backslash is removed from the JSON, including escapes inside string values, so a
-        /// value holding a quote or backslash changes.
+        /// Reference loops are skipped; string values keep their escapes, so a quote or backslash
+        /// in a value reaches the service unchanged.
         /// </summary>
         public string JsonFormat<T>(T data) {
             return JsonConvert.SerializeObject(data, new JsonSerializerSettings {
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
-            }).Replace("\\", string.Empty);
+            });
         }
 
         public async Task<TResult> ProcessResponse<TResult>(HttpResponseMessage responseMessage) {
