@@ -220,5 +220,91 @@ namespace Get.Front.TalreRex.Tests
             Assert.Contains("Возврат бонусов гостю успешно выполнен", _host.Run("unpay LanlaRa Loyalty"));
             Assert.Equal(400m, Server.RewardAmount(Member));
         }
+
+        [Fact]
+        public void Settings_ServiceDown_ToldAsConnectionError()
+        {
+            Start();
+            _host.Servers.Dispose();
+            var output = _host.Run("button menu TalreRex", "1", "Password=new-pass", "");
+            Assert.Contains("Ошибка при получении ответа от сервиса TalreRex", output);
+            Assert.DoesNotContain("Ошибка при обновлении настроек плагина", output);
+            Assert.DoesNotContain("Настройки успешно обновлены", output);
+        }
+
+        [Fact]
+        public void Settings_BaseUrlWithWrongPath_StatusOfTheAnswerTold()
+        {
+            Start();
+            var output = _host.Run("button menu TalreRex", "1", "BaseUrl=" + _host.Servers.BaseUrl + "loyalty", "");
+            Assert.Contains("Ошибка при обновлении настроек плагина: Response message for", output);
+            Assert.Contains("status code = NotFound", output);
+        }
+
+        /// <summary>A base URL on the API path gets the sign-in itself an authorization denial.</summary>
+        [Fact]
+        public void AddGuest_SignInDenied_ToldWithoutEndlessRetries()
+        {
+            Start();
+            _host.Run("button menu TalreRex", "1", "BaseUrl=" + _host.Servers.BaseUrl + "api/Sentinel", "");
+            _host.Run("order new");
+            Assert.Contains("[error popup] {\"Message\":\"Authorization has been denied for this request.\"}",
+                _host.Run("button order TalreRex", "1", Member));
+        }
+
+        [Fact]
+        public void AddGuest_SearchTextWithQuotes_ReachesTheService()
+        {
+            Start();
+            Assert.Contains("[1] Layla Karimova, карта TR1002", _host.Run("order new", "y", "\"+971 55 765 4321\"", "1"));
+            Assert.Contains("customer Layla Karimova", _host.Run("orders"));
+        }
+
+        [Fact]
+        public void BalanceAndSearch_ServiceDown_FailureTold()
+        {
+            Start();
+            NewOrderWithGuest();
+            _host.Servers.Dispose();
+            var output = _host.Run("button order TalreRex", "1");
+            Assert.Contains("[error] Get.Front.TalreRex: Не удалось выполнить операцию", output);
+            Assert.DoesNotContain("[error popup]", output);
+
+            _host.Run("button order TalreRex", "2");
+            Assert.Contains("[error popup] Гостя не удалось найти или добавить автоматически", _host.Run("button order TalreRex", "1", Member));
+        }
+
+        [Fact]
+        public void SplitByCashRegisters_ServiceDown_RefundFailureToldAndGuestCopied()
+        {
+            Start();
+            PayPointsThenFailClose();
+            _host.Servers.Dispose();
+            Assert.Contains("При возврате бонусов произошла ошибка", _host.Run("split 1 2"));
+            _host.Run("order select 3");
+            Assert.Contains("[1] Получение баланса гостя", _host.Run("button order TalreRex"));
+        }
+
+        [Fact]
+        public void SplitByCashRegisters_ServiceDownWithWalletCharged_RefundFailureToldAndGuestCopied()
+        {
+            Start();
+            NewOrderWithGuest();
+            _host.Run("order add 1001");
+            _host.Run("pay LanlaRa Wallet", "100");
+            _host.Run("pay LanlaRa Loyalty", "150");
+            NewOrderWithGuest();
+            _host.Run("order add 1002");
+            _host.Run("pay LanlaRa Loyalty", "180");
+            _host.Run("close");
+            _host.Run("order select 1");
+            Assert.Contains("[payment error] LanlaRa Loyalty: Максимальная сумма бонусов для оплаты (20.0) меньше введенной", _host.Run("close"));
+            Assert.Equal(200m, Server.TopupBalance(Member));
+
+            _host.Servers.Dispose();
+            Assert.Contains("При возврате бонусов произошла ошибка", _host.Run("split 1 2"));
+            _host.Run("order select 3");
+            Assert.Contains("[1] Получение баланса гостя", _host.Run("button order TalreRex"));
+        }
     }
 }

@@ -386,7 +386,7 @@ namespace Get.Front.TalreRex.Core
         /// Moves loyalty data from the source order to every order produced by a split across cash
         /// registers. First it refunds any loyalty payment or wallet top-up still recorded on the
         /// source. Then it copies member data and accrued bonuses to each new order, and last it
-        /// removes the source record.
+        /// removes the source record unless a refund failed.
         /// </summary>
         private void SplitedByCashRegisters((IOrder, Guid[], IUser) tuple)
         {
@@ -494,9 +494,12 @@ namespace Get.Front.TalreRex.Core
                     this._customDataService.AddOrUpdate(splitedCustomData);
                 }
 
-                // The source record is removed even when a refund failed; the failure then
-                // survives only in the error message and the log.
-                this._customDataService.Remove(tuple.Item1.Id);
+                // The source record is kept when a refund failed, so the unrefunded request stays
+                // stored for a later refund.
+                if (customData.ConsumerLoyaltyRequest == null && customData.ConsumeTopupRequest == null)
+                {
+                    this._customDataService.Remove(tuple.Item1.Id);
+                }
             }
             catch (Exception exception)
             {

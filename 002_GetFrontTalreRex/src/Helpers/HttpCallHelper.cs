@@ -66,11 +66,10 @@ namespace Get.Front.TalreRex.Helpers
 
         public string JsonFormat<T>(T data)
         {
-            // Reference loops are skipped rather than throwing, and every backslash is stripped
-            // from the JSON, including escapes inside string values.
+            // Reference loops are skipped rather than throwing; escapes inside string values are
+            // kept, so quotes, backslashes and newlines reach the service unchanged.
             var requestContent = JsonConvert.SerializeObject(data,
-                    new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore })
-                .Replace("\\", string.Empty);
+                    new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
             return requestContent;
         }
 
@@ -95,8 +94,8 @@ namespace Get.Front.TalreRex.Helpers
 
             try
             {
-                // A body that parses as an error response yields its description; otherwise a
-                // message is built from status, reason and raw body.
+                // A body that parses as an error response with a description yields that
+                // description; otherwise a message is built from status, reason and raw body.
                 if (TryGetErrorResponse<TResult>(response, out var authorizationErrorResponse))
                 {
                     HttpCallerException errorResult = new HttpCallerException(authorizationErrorResponse.ErrorDescription);
@@ -105,7 +104,7 @@ namespace Get.Front.TalreRex.Helpers
                 else
                 {
                     var deserializedResponse = DeserializeBytes<Response<object>>(response);
-                    var message = $"Response message for {nameof(TResult)}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, errorMessage = {deserializedResponse.Message}";
+                    var message = $"Response message for {typeof(TResult).Name}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, errorMessage = {deserializedResponse.Message}";
                     HttpCallerException errorResult = new HttpCallerException(message);
                     httpCallerException = errorResult;
                 }
@@ -114,7 +113,7 @@ namespace Get.Front.TalreRex.Helpers
             {
                 var result = new Response<object>
                 { Message = UIResources.ErrorReadingOrReceivingDataFromService };
-                var message = $"Response message for {nameof(TResult)}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, exceptionMessage = {e.Message}. Error while deserialize response content.";
+                var message = $"Response message for {typeof(TResult).Name}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, exceptionMessage = {e.Message}. Error while deserialize response content.";
                 HttpCallerException errorResult = new HttpCallerException(message);
                 httpCallerException = errorResult;
             }
@@ -125,7 +124,7 @@ namespace Get.Front.TalreRex.Helpers
             try
             {
                 errorResponse = DeserializeBytes<AuthorizationErrorResponse>(response);
-                return true;
+                return !string.IsNullOrEmpty(errorResponse?.ErrorDescription);
             }
             catch (Exception)
             {

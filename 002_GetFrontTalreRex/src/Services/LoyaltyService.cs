@@ -10,8 +10,9 @@ namespace Get.Front.TalreRex.Services
 {
     /// <summary>
     /// Wraps the loyalty HTTP API with sign-in on demand: every call signs in first when no token
-    /// is held, and on an authorization failure drops the token and calls itself again with the
-    /// same arguments.
+    /// is held, and on an authorization failure with a token held from before drops the token and
+    /// calls itself again once with the same arguments; a failure right after signing in goes to
+    /// the caller. A network failure gives the caller null or false.
     /// </summary>
     internal class LoyaltyService : ILoyaltyService
     {
@@ -40,18 +41,19 @@ namespace Get.Front.TalreRex.Services
 
             var response = _httpCallService.SendAsync<AuthorizationResponse>("/token", HttpMethod.Post, content).ConfigureAwait(false).GetAwaiter().GetResult();
 
-            // The token is stored only when the request returns; if SendAsync throws, no token is
-            // saved and the next call signs in again.
-            _httpCallService.SaveAuthorizationToken(response.AccessToken);
+            // The token is stored only when the request returns; if SendAsync throws or returns
+            // null on a network failure, no token is saved and the next call signs in again.
+            _httpCallService.SaveAuthorizationToken(response?.AccessToken);
 
             return response;
         }
 
         public bool ConsumerLoyalty(ConsumerLoyaltyRequest request, bool isRefund)
         {
+            var authorized = _httpCallService.AuthorizeCompleted();
             try
             {
-                if(_httpCallService.AuthorizeCompleted() == false)
+                if(authorized == false)
                 {
                     Authorization(new AuthorizationRequest
                     {
@@ -75,22 +77,22 @@ namespace Get.Front.TalreRex.Services
                     .SendAsync<Response<string>, ConsumerLoyaltyRequest>("/api/Sentinel/ConsumeRewards", HttpMethod.Post, "application/json", request)
                     .ConfigureAwait(false).GetAwaiter().GetResult();
 
-                return result.Success;
+                return result?.Success == true;
             }
-            catch(HttpAuthorizationException)
+            catch(HttpAuthorizationException) when (authorized)
             {
                 _httpCallService.ReomveAuthorizationToken();
-                // Recursion with no retry limit: if sign-in keeps succeeding but the call keeps
-                // throwing an authorization error, this keeps recursing until the stack overflows.
+                // The retry starts without a token, so it signs in anew and is not retried again.
                 return ConsumerLoyalty(request, isRefund);
             }
         }
 
         public bool ConsumerTopup(ConsumerTopupRequest request, bool isRefund)
         {
+            var authorized = _httpCallService.AuthorizeCompleted();
             try
             {
-                if (_httpCallService.AuthorizeCompleted() == false)
+                if (authorized == false)
                 {
                     Authorization(new AuthorizationRequest
                     {
@@ -111,9 +113,9 @@ namespace Get.Front.TalreRex.Services
                     .SendAsync<Response<string>, ConsumerTopupRequest>("/api/Sentinel/ConsumeTopup", HttpMethod.Post, "application/json", request)
                     .ConfigureAwait(false).GetAwaiter().GetResult();
 
-                return result.Success;
+                return result?.Success == true;
             }
-            catch (HttpAuthorizationException)
+            catch (HttpAuthorizationException) when (authorized)
             {
                 _httpCallService.ReomveAuthorizationToken();
                 return ConsumerTopup(request, isRefund);
@@ -122,9 +124,10 @@ namespace Get.Front.TalreRex.Services
 
         public GetCustomerByMemberShipNumberResponse GetCustomerByMemberShipNumber(GetCustomerByMemberShipNumberRequest request)
         {
+            var authorized = _httpCallService.AuthorizeCompleted();
             try
             {
-                if (_httpCallService.AuthorizeCompleted() == false)
+                if (authorized == false)
                 {
                     Authorization(new AuthorizationRequest
                     {
@@ -138,10 +141,10 @@ namespace Get.Front.TalreRex.Services
                     .ConfigureAwait(false).GetAwaiter().GetResult();
 
                 // Returns the payload without checking Success, so a failed lookup gives whatever
-                // Result holds, possibly null.
-                return result.Result;
+                // Result holds, possibly null; a network failure gives null.
+                return result?.Result;
             }
-            catch (HttpAuthorizationException)
+            catch (HttpAuthorizationException) when (authorized)
             {
                 _httpCallService.ReomveAuthorizationToken();
                 return GetCustomerByMemberShipNumber(request);
@@ -150,9 +153,10 @@ namespace Get.Front.TalreRex.Services
 
         public List<GetCustomerResponse> GetCustomers(GetCustomersRequest request)
         {
+            var authorized = _httpCallService.AuthorizeCompleted();
             try
             {
-                if (_httpCallService.AuthorizeCompleted() == false)
+                if (authorized == false)
                 {
                     Authorization(new AuthorizationRequest
                     {
@@ -165,9 +169,9 @@ namespace Get.Front.TalreRex.Services
                                 .SendAsync<Response<List<GetCustomerResponse>>, GetCustomersRequest>("/api/Sentinel/GetCustomerSearchOneField", HttpMethod.Post, "application/json", request)
                     .ConfigureAwait(false).GetAwaiter().GetResult();
 
-                return result.Result;
+                return result?.Result;
             }
-            catch (HttpAuthorizationException)
+            catch (HttpAuthorizationException) when (authorized)
             {
                 _httpCallService.ReomveAuthorizationToken();
                 return GetCustomers(request);
