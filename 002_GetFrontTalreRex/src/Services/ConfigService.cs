@@ -213,7 +213,7 @@ namespace Get.Front.TalreRex.Services
 
                     // Выполняем с первым из указанных параметров -> BaseUrlParamName, UsernameParamName, PasswordParamName
                     // Удаляем данные ключи для авторизации
-                    ServiceFactory.GetService<IHttpCallService>().ReomveAuthorizationToken();
+                    ServiceFactory.GetService<IHttpCallService>().RemoveAuthorizationToken();
 
                     // The old token is cleared first, so this request runs without it and a
                     // failure leaves the plugin unauthorized.

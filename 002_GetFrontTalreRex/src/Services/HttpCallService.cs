@@ -68,7 +68,7 @@ namespace Get.Front.TalreRex.Services
         /// <summary>
         ///     Remove authorization token.
         /// </summary>
-        public void ReomveAuthorizationToken()
+        public void RemoveAuthorizationToken()
         {
             // Called before a new authorization so stale credentials are not sent with it.
             _token = default;

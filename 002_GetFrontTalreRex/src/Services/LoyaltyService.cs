@@ -37,7 +37,7 @@ namespace Get.Front.TalreRex.Services
 
             // The old token is cleared before the token request so that request is not sent with
             // an expired bearer header.
-            _httpCallService.ReomveAuthorizationToken();
+            _httpCallService.RemoveAuthorizationToken();
 
             var response = _httpCallService.SendAsync<AuthorizationResponse>("/token", HttpMethod.Post, content).ConfigureAwait(false).GetAwaiter().GetResult();
 
@@ -81,7 +81,7 @@ namespace Get.Front.TalreRex.Services
             }
             catch(HttpAuthorizationException) when (authorized)
             {
-                _httpCallService.ReomveAuthorizationToken();
+                _httpCallService.RemoveAuthorizationToken();
                 // The retry starts without a token, so it signs in anew and is not retried again.
                 return ConsumerLoyalty(request, isRefund);
             }
@@ -117,7 +117,7 @@ namespace Get.Front.TalreRex.Services
             }
             catch (HttpAuthorizationException) when (authorized)
             {
-                _httpCallService.ReomveAuthorizationToken();
+                _httpCallService.RemoveAuthorizationToken();
                 return ConsumerTopup(request, isRefund);
             }
         }
@@ -146,7 +146,7 @@ namespace Get.Front.TalreRex.Services
             }
             catch (HttpAuthorizationException) when (authorized)
             {
-                _httpCallService.ReomveAuthorizationToken();
+                _httpCallService.RemoveAuthorizationToken();
                 return GetCustomerByMemberShipNumber(request);
             }
         }
@@ -173,7 +173,7 @@ namespace Get.Front.TalreRex.Services
             }
             catch (HttpAuthorizationException) when (authorized)
             {
-                _httpCallService.ReomveAuthorizationToken();
+                _httpCallService.RemoveAuthorizationToken();
                 return GetCustomers(request);
             }
         }

@@ -10,7 +10,7 @@ namespace Get.Front.TalreRex.Data.Interfaces.Services
     {
         bool AuthorizeCompleted();
 
-        void ReomveAuthorizationToken();
+        void RemoveAuthorizationToken();
 
         void SaveAuthorizationToken(string token);
 
