@@ -51,11 +51,11 @@ namespace Get.Front.TalreRex.Helpers
         }
 
         /// <summary>
-        /// The tuple's unnamed second item is the operation service used for every edit. Returns
+        /// The tuple's operation service is used for every edit. Returns
         /// false when credentials or the payment type are missing, or when an existing payment is
         /// already processed.
         /// </summary>
-        public bool AddPayment((IOrder order, IOperationService, IViewManager viewManager) tuple,
+        public bool AddPayment((IOrder order, IOperationService operationService, IViewManager viewManager) tuple,
             TypePayment typePayment, decimal paymentSum)
         {
             if (!_settingsHelper.TryGetCredentials(out var credentials))
@@ -90,16 +90,16 @@ namespace Get.Front.TalreRex.Helpers
                     return false;
                 }
 
-                tuple.Item2.DeletePaymentItem(payment, tuple.order, credentials);
+                tuple.operationService.DeletePaymentItem(payment, tuple.order, credentials);
                 // The order is read again after each edit, because the next edit needs the current
                 // version, not the snapshot from before the change.
                 tuple.order = PluginContext.Operations.GetOrderById(tuple.order.Id);
             }
 
-            payment = tuple.Item2.AddPaymentItem(paymentSum, null, paymentType, tuple.order, credentials);
+            payment = tuple.operationService.AddPaymentItem(paymentSum, null, paymentType, tuple.order, credentials);
             tuple.order = PluginContext.Operations.GetOrderById(tuple.order.Id);
             // Min 0 and max paymentSum, so the item's sum is set to exactly paymentSum.
-            tuple.Item2.ChangePaymentItemSum(paymentSum, 0, paymentSum, payment, tuple.order, credentials);
+            tuple.operationService.ChangePaymentItemSum(paymentSum, 0, paymentSum, payment, tuple.order, credentials);
 
             return payment != null;
         }

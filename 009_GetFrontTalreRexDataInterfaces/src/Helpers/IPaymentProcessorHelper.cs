@@ -13,7 +13,7 @@ namespace Get.Front.TalreRex.Data.Interfaces.Helpers
     /// </summary>
     public interface IPaymentProcessorHelper
     {
-        bool AddPayment((IOrder order, IOperationService, IViewManager viewManager) tuple,
+        bool AddPayment((IOrder order, IOperationService operationService, IViewManager viewManager) tuple,
             TypePayment typePayment, decimal paymentSum);
 
         void CancelPayment(Guid? orderId, CustomData customData, TypePayment typePayment, bool removeGuest);
