@@ -77,16 +77,16 @@ namespace Get.Front.TalreRex.Core
             disposable.Add(PluginContext.Notifications
                 .OrderChanged
                 .Where(eventArgs => eventArgs.Entity.Status == OrderStatus.Closed)
-                .Subscribe(this.AccrureBonuses));
+                .Subscribe(this.AccrueBonuses));
 
             disposable.Add(PluginContext.Notifications
                 .OrderChanged
                 .Where(eventArgs => eventArgs.Entity.Status == OrderStatus.Deleted)
-                .Subscribe(this.WriteOffAcruredBonuses));
+                .Subscribe(this.WriteOffAccruedBonuses));
 
             disposable.Add(PluginContext.Notifications
                 .OrderSplittedByCashRegisters
-                .Subscribe(this.SplitedByCashRegisters));
+                .Subscribe(this.SplitByCashRegisters));
 
             disposable.Add(PluginContext.Notifications
                 .NavigatingToPaymentScreen
@@ -194,10 +194,10 @@ namespace Get.Front.TalreRex.Core
         }
 
         /// <summary>
-        /// Takes back bonuses that AccrureBonuses awarded to an order that is now deleted. Orders
+        /// Takes back bonuses that AccrueBonuses awarded to an order that is now deleted. Orders
         /// with a zero result sum or no stored data are skipped.
         /// </summary>
-        private void WriteOffAcruredBonuses(EntityChangedEventArgs<IOrder> args)
+        private void WriteOffAccruedBonuses(EntityChangedEventArgs<IOrder> args)
         {
             var order = args.Entity;
 
@@ -281,7 +281,7 @@ namespace Get.Front.TalreRex.Core
         /// Awards bonuses on the part of a closed order not paid with loyalty points or the wallet.
         /// For example, a result sum of 1000 with 300 paid by loyalty gives a reward of 700.
         /// </summary>
-        private void AccrureBonuses(EntityChangedEventArgs<IOrder> args)
+        private void AccrueBonuses(EntityChangedEventArgs<IOrder> args)
         {
             try
             {
@@ -299,7 +299,7 @@ namespace Get.Front.TalreRex.Core
                     return;
                 }
 
-                var payedLoyaltySum = order.Payments
+                var paidLoyaltySum = order.Payments
                     .Where(payment => payment.Type.Id.Equals(PaymentProcessorLoyalty.PaymentType.Id)
                         || payment.Type.Id.Equals(PaymentProcessorWallet.PaymentType.Id))
                     .Sum(payment => payment.Sum);
@@ -309,7 +309,7 @@ namespace Get.Front.TalreRex.Core
                     MembershipNo = customData.MembershipNo,
                     ReferenceNo = $"SYRVE.{CoreData.TerminalGroupName}.{order.Number}",
                     Remarks = $"Accrure bonuses after closed order #{order.Number}",
-                    RewardValue = order.ResultSum - payedLoyaltySum
+                    RewardValue = order.ResultSum - paidLoyaltySum
                 };
 
                 if (!_loyaltyService.ConsumerLoyalty(consumerLoyaltyRequest, true))
@@ -388,7 +388,7 @@ namespace Get.Front.TalreRex.Core
         /// source. Then it copies member data and accrued bonuses to each new order, and last it
         /// removes the source record unless a refund failed.
         /// </summary>
-        private void SplitedByCashRegisters((IOrder, Guid[], IUser) tuple)
+        private void SplitByCashRegisters((IOrder, Guid[], IUser) tuple)
         {
             try
             {
@@ -480,7 +480,7 @@ namespace Get.Front.TalreRex.Core
                 // full amount.
                 foreach (var guid in tuple.Item2)
                 {
-                    var splitedCustomData = new CustomData
+                    var splitCustomData = new CustomData
                     {
                         OrderId = guid,
                         OrderNumber = customData.OrderNumber,
@@ -491,7 +491,7 @@ namespace Get.Front.TalreRex.Core
                         ConsumeTopupRequest = null
                     };
 
-                    this._customDataService.AddOrUpdate(splitedCustomData);
+                    this._customDataService.AddOrUpdate(splitCustomData);
                 }
 
                 // The source record is kept when a refund failed, so the unrefunded request stays
