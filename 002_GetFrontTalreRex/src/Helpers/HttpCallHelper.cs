@@ -78,7 +78,7 @@ namespace Get.Front.TalreRex.Helpers
             var content = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (IsHttpStatusOk(responseMessage.StatusCode))
             {
-                return DeserializeBytes<TResult>(content);
+                return Deserialize<TResult>(content);
             }
             // A denial body is detected by text, case-insensitively, and raised as an
             // authorization error before any JSON parsing.
@@ -103,7 +103,7 @@ namespace Get.Front.TalreRex.Helpers
                 }
                 else
                 {
-                    var deserializedResponse = DeserializeBytes<Response<object>>(response);
+                    var deserializedResponse = Deserialize<Response<object>>(response);
                     var message = $"Response message for {typeof(TResult).Name}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, errorMessage = {deserializedResponse.Message}";
                     HttpCallerException errorResult = new HttpCallerException(message);
                     httpCallerException = errorResult;
@@ -123,7 +123,7 @@ namespace Get.Front.TalreRex.Helpers
         {
             try
             {
-                errorResponse = DeserializeBytes<AuthorizationErrorResponse>(response);
+                errorResponse = Deserialize<AuthorizationErrorResponse>(response);
                 return !string.IsNullOrEmpty(errorResponse?.ErrorDescription);
             }
             catch (Exception)
@@ -132,7 +132,7 @@ namespace Get.Front.TalreRex.Helpers
                 return false;
             }
         }
-        private TResult DeserializeBytes<TResult>(string response)
+        private TResult Deserialize<TResult>(string response)
         {
             return JsonConvert.DeserializeObject<TResult>(response);
         }
