@@ -298,9 +298,9 @@ namespace Get.Front.TalreRex.Core
                 // one.
                 _paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Wallet, viewManager);
             }
-            catch (PaymentActionFailedException exeption)
+            catch (PaymentActionFailedException exception)
             {
-                throw new PaymentActionFailedException(exeption.Message);
+                throw new PaymentActionFailedException(exception.Message);
             }
             catch (Exception ex) when (ex is HttpRequestException or WebException or HttpAuthorizationException)
             {
@@ -325,9 +325,9 @@ namespace Get.Front.TalreRex.Core
             {
                 _paymentProcessorHelper.Pay(order, paymentItem, TypePayment.Wallet);
             }
-            catch (PaymentActionFailedException exeption)
+            catch (PaymentActionFailedException exception)
             {
-                throw new PaymentActionFailedException(exeption.Message);
+                throw new PaymentActionFailedException(exception.Message);
             }
             catch (Exception ex) when (ex is HttpRequestException or WebException or HttpAuthorizationException)
             {

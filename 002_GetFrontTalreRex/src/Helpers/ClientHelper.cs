@@ -52,7 +52,7 @@ namespace Get.Front.TalreRex.Helpers
                 // comment and otherwise by phone.
                 var clientByQuery = PluginContext.Operations.SearchClients(customerInfo.CustomerId.ToString(), credentials, SearchType.EqualOrStartingFrom, ClientFields.StringFieldAll) ?? Array.Empty<IClient>();
                 client = clientByQuery.FirstOrDefault(c => !string.IsNullOrEmpty(c.Comment) && c.Comment.Contains(customerInfo.MembershipNumber.ToString()))
-                            ?? clientByQuery.FirstOrDefault(c => c.Phones.Count > 0 && c.Phones.Any(p => GetFormatedPhone(p.Value).Equals(GetFormatedPhone(customerInfo.MobileNo))));
+                            ?? clientByQuery.FirstOrDefault(c => c.Phones.Count > 0 && c.Phones.Any(p => GetFormattedPhone(p.Value).Equals(GetFormattedPhone(customerInfo.MobileNo))));
 
                 if (client is null)
                 {
@@ -127,7 +127,7 @@ namespace Get.Front.TalreRex.Helpers
             return Enum.TryParse<Gender>(gender, true, out var result) ? result : default;
         }
 
-        private string GetFormatedPhone(string phone)
+        private string GetFormattedPhone(string phone)
         {
             return phone
                     .Replace(" ", string.Empty)

@@ -27,7 +27,7 @@ namespace Get.Front.TalreRex.Helpers
         /// <summary>
         /// Option values map "0" to true and "1" to false.
         /// </summary>
-        internal static List<ConfigOption> DefalutlChooserForBoolean => new List<ConfigOption>(2)
+        internal static List<ConfigOption> DefaultChooserForBoolean => new List<ConfigOption>(2)
         {
             new ConfigOption(true.ToString(), "0"),
             new ConfigOption(false.ToString(), "1")
