@@ -182,13 +182,13 @@ namespace Get.Front.TalreRex.Core
 				var otherPaymentsSum = order.Payments.Where(payment => !payment.Type.Id.Equals(PaymentType.Id))?.Sum(payment => payment.Sum);
 				var maxSumCanBeInputInPayment = sum - otherPaymentsSum ?? 0;
 
-				// result is the smaller of the cap and the balance, and only the balance is
+				// maxSum is the smaller of the cap and the balance, and only the balance is
 				// rounded to 2 places. Example: balance 85.456 and cap 70 give 70; balance 50.456
 				// and cap 70 give 50.46.
-				var result = customData.Customer.LoyaltyRewardAmount > maxSumCanBeInputInPayment ? maxSumCanBeInputInPayment : Math.Round(customData.Customer.LoyaltyRewardAmount, 2);
+				var maxSum = customData.Customer.LoyaltyRewardAmount > maxSumCanBeInputInPayment ? maxSumCanBeInputInPayment : Math.Round(customData.Customer.LoyaltyRewardAmount, 2);
 
 				var inputResult = viewManager.ShowExtendedInputDialog(UIResources.LoyaltyServiceName,
-					string.Format(UIResources.EnterQuantityWithMaxCurrencySum, result, CoreData.CurrencyName),
+					string.Format(UIResources.EnterQuantityWithMaxCurrencySum, maxSum, CoreData.CurrencyName),
 					new ExtendedInputDialogSettings
 					{
 						NumericInputMode = NumericInputMode.Decimal,
@@ -202,12 +202,12 @@ namespace Get.Front.TalreRex.Core
 					return;
 				}
 
-				// Only an entry above the balance is replaced by result; any other entry is
-				// rounded to 2 places. result goes along as the second argument to
+				// Only an entry above the balance is replaced by maxSum; any other entry is
+				// rounded to 2 places. maxSum goes along as the second argument to
 				// ChangePaymentSum.
-				var rewardValue = d.Decimal > customData.Customer.LoyaltyRewardAmount ? result : Math.Round(d.Decimal, 2);
+				var rewardValue = d.Decimal > customData.Customer.LoyaltyRewardAmount ? maxSum : Math.Round(d.Decimal, 2);
 
-				_paymentProcessorHelper.ChangePaymentSum(rewardValue, result, order, paymentItem, operationService, credentials);
+				_paymentProcessorHelper.ChangePaymentSum(rewardValue, maxSum, order, paymentItem, operationService, credentials);
 			}
 			catch (Exception ex) when (ex is HttpRequestException || ex is WebException || ex is HttpAuthorizationException)
 			{

@@ -206,8 +206,8 @@ namespace Get.Front.TalreRex.Core
                 // order still unpaid by other payment types. Example: ResultSum 1000, other
                 // payments 700, balance 450 gives 300; with balance 120.456 it gives 120.46. The
                 // unpaid part itself is not rounded.
-                var sumAccrued = customData.Customer.TopupBalance > notPaymentBonusSum ? notPaymentBonusSum : Math.Round(customData.Customer.TopupBalance, 2);
-                var inputDialogResult = viewManager.ShowExtendedInputDialog(UIResources.LoyaltyServiceName, string.Format(UIResources.EnterQuantityWithMaxCurrencySum, sumAccrued, CoreData.CurrencyName),
+                var maxSum = customData.Customer.TopupBalance > notPaymentBonusSum ? notPaymentBonusSum : Math.Round(customData.Customer.TopupBalance, 2);
+                var inputDialogResult = viewManager.ShowExtendedInputDialog(UIResources.LoyaltyServiceName, string.Format(UIResources.EnterQuantityWithMaxCurrencySum, maxSum, CoreData.CurrencyName),
                                                                     new ExtendedInputDialogSettings { NumericInputMode = NumericInputMode.Decimal, TabTitleNumericString = UIResources.EnterQuantity }, null, null);
                 // Cancelling the dialog or entering 0 removes the payment item.
                 if (inputDialogResult is not DecimalInputDialogResult decimalResult || decimalResult.Decimal == 0)
@@ -219,11 +219,11 @@ namespace Get.Front.TalreRex.Core
                 // Amounts are kept to two decimal places before comparing with the balance.
                 var sumInputUser = Math.Round(decimalResult.Decimal, 2);
                 // Only input above the balance is replaced by the cap. Input between the unpaid
-                // remainder and the balance passes through unchanged; sumAccrued is handed to
+                // remainder and the balance passes through unchanged; maxSum is handed to
                 // ChangePaymentSum next to it.
-                var sumPayment = sumInputUser > customData.Customer.TopupBalance ? sumAccrued : sumInputUser;
+                var sumPayment = sumInputUser > customData.Customer.TopupBalance ? maxSum : sumInputUser;
 
-                _paymentProcessorHelper.ChangePaymentSum(sumPayment, sumAccrued, order, paymentItem, operationService, credentials);
+                _paymentProcessorHelper.ChangePaymentSum(sumPayment, maxSum, order, paymentItem, operationService, credentials);
             }
             catch (Exception ex) when (ex is HttpRequestException or WebException or HttpAuthorizationException)
             {
