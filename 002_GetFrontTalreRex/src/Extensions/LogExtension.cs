@@ -42,7 +42,7 @@ namespace Get.Front.TalreRex.Extensions
         /// </summary>
         private static void PrintError(ILog log, Exception ex)
         {
-            var message = ((Helpers.SettingsHelper) ServiceFactory.GetService<ISettingsHelper>()).FullLog
+            var message = ServiceFactory.GetService<ISettingsHelper>().FullLog
                 ? string.Format("{0}", ex)
                 : ex.Message;
 
@@ -60,7 +60,7 @@ namespace Get.Front.TalreRex.Extensions
                 log.Error("[" + source + "] - " + message);
             }
 
-            var settingsHelper = (Helpers.SettingsHelper) ServiceFactory.GetService<ISettingsHelper>();
+            var settingsHelper = ServiceFactory.GetService<ISettingsHelper>();
 
             log.Error(settingsHelper.FullLog ? $"[{source}] - {ex}" : "[" + source + "] - " + ex.Message);
         }
