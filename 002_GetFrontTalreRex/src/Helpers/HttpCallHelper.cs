@@ -68,9 +68,8 @@ namespace Get.Front.TalreRex.Helpers
         {
             // Reference loops are skipped rather than throwing; escapes inside string values are
             // kept, so quotes, backslashes and newlines reach the service unchanged.
-            var requestContent = JsonConvert.SerializeObject(data,
+            return JsonConvert.SerializeObject(data,
                     new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
-            return requestContent;
         }
 
         public async Task<TResult> ProcessResponse<TResult>(HttpResponseMessage responseMessage)
@@ -98,24 +97,19 @@ namespace Get.Front.TalreRex.Helpers
                 // description; otherwise a message is built from status, reason and raw body.
                 if (TryGetErrorResponse<TResult>(response, out var authorizationErrorResponse))
                 {
-                    HttpCallerException errorResult = new HttpCallerException(authorizationErrorResponse.ErrorDescription);
-                    httpCallerException = errorResult;
+                    httpCallerException = new HttpCallerException(authorizationErrorResponse.ErrorDescription);
                 }
                 else
                 {
                     var deserializedResponse = Deserialize<Response<object>>(response);
                     var message = $"Response message for {typeof(TResult).Name}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, errorMessage = {deserializedResponse.Message}";
-                    HttpCallerException errorResult = new HttpCallerException(message);
-                    httpCallerException = errorResult;
+                    httpCallerException = new HttpCallerException(message);
                 }
             }
             catch (Exception e)
             {
-                var result = new Response<object>
-                { Message = UIResources.ErrorReadingOrReceivingDataFromService };
                 var message = $"Response message for {typeof(TResult).Name}: status code = {responseMessage.StatusCode}, reason = {responseMessage.ReasonPhrase}, responseContent = {response}, exceptionMessage = {e.Message}. Error while deserialize response content.";
-                HttpCallerException errorResult = new HttpCallerException(message);
-                httpCallerException = errorResult;
+                httpCallerException = new HttpCallerException(message);
             }
             return httpCallerException;
         }

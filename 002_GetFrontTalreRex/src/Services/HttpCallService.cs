@@ -140,8 +140,7 @@ namespace Get.Front.TalreRex.Services
 
                 // Only HttpRequestException is caught; other failures, including errors raised
                 // while processing the response, reach the caller.
-                var message = await _httpCallHelper.ProcessResponse<TResult>(responseMessage).ConfigureAwait(false);
-                return message;
+                return await _httpCallHelper.ProcessResponse<TResult>(responseMessage).ConfigureAwait(false);
             }
             catch (HttpRequestException e)
             {
@@ -205,8 +204,7 @@ namespace Get.Front.TalreRex.Services
                     _log.Info(nameof(HttpCallService), $"Response: {content}");
                 }
 
-                var message = await _httpCallHelper.ProcessResponse<TResult>(responseMessage).ConfigureAwait(false);
-                return message;
+                return await _httpCallHelper.ProcessResponse<TResult>(responseMessage).ConfigureAwait(false);
             }
             catch (HttpRequestException e)
             {
