@@ -73,8 +73,8 @@ namespace Get.Front.TalreRex.Core
         {
             get
             {
-                var _log = ServiceFactory.GetService<ILoggerService>();
-                var _settingsHelper = ServiceFactory.GetService<ISettingsHelper>();
+                var log = ServiceFactory.GetService<ILoggerService>();
+                var settingsHelper = ServiceFactory.GetService<ISettingsHelper>();
 
                 IPaymentType paymentType = null;
 
@@ -85,13 +85,13 @@ namespace Get.Front.TalreRex.Core
                 if (foundPaymentTypes.Count == 0)
                 {
                     PluginContext.Operations.AddErrorMessage(UIResources.PaymentTypeNotFound, CoreData.InstanceFullName);
-                    _log.Error("Payment type missing. Create a payment type and try it out.");
+                    log.Error("Payment type missing. Create a payment type and try it out.");
                     return null;
                 }
                 else if (foundPaymentTypes.Count > 1)
                 {
                     PluginContext.Operations.AddErrorMessage(UIResources.PaymentTypesTooMany, CoreData.InstanceFullName);
-                    _log.Error("More than one payment type found. Remove unnecessary payment types and try again.");
+                    log.Error("More than one payment type found. Remove unnecessary payment types and try again.");
                     return null;
                 }
                 else
@@ -102,10 +102,10 @@ namespace Get.Front.TalreRex.Core
                     // payments. It is also rejected when its discount handling (either
                     // FiscalizeAsDiscount or ProcessAsDiscount) does not match the
                     // WalletFiscalizeAsDiscount setting.
-                    if (paymentType.IsHidden || !paymentType.IsCombinable || (paymentType.FiscalizeAsDiscount || paymentType.ProcessAsDiscount) != _settingsHelper.WalletFiscalizeAsDiscount)
+                    if (paymentType.IsHidden || !paymentType.IsCombinable || (paymentType.FiscalizeAsDiscount || paymentType.ProcessAsDiscount) != settingsHelper.WalletFiscalizeAsDiscount)
                     {
                         PluginContext.Operations.AddErrorMessage(UIResources.PaymentTypeIncorrectlSettings, CoreData.InstanceFullName);
-                        _log.Error("Payment type is configured incorrectly. Set up the correct payment type and try again.");
+                        log.Error("Payment type is configured incorrectly. Set up the correct payment type and try again.");
                         return null;
                     }
                 }
