@@ -201,12 +201,12 @@ namespace Get.Front.TalreRex.Core
                 // If paymentsSum is null the whole nullable subtraction is null and the result
                 // falls back to 0, not to ResultSum. The ?? applies to the difference, not to
                 // paymentsSum.
-                var notPaymentBonusSum = resultSum - paymentsSum ?? 0;
+                var unpaidSum = resultSum - paymentsSum ?? 0;
                 // Caps the offered amount at the smaller of the wallet balance and the part of the
                 // order still unpaid by other payment types. Example: ResultSum 1000, other
                 // payments 700, balance 450 gives 300; with balance 120.456 it gives 120.46. The
                 // unpaid part itself is not rounded.
-                var maxSum = customData.Customer.TopupBalance > notPaymentBonusSum ? notPaymentBonusSum : Math.Round(customData.Customer.TopupBalance, 2);
+                var maxSum = customData.Customer.TopupBalance > unpaidSum ? unpaidSum : Math.Round(customData.Customer.TopupBalance, 2);
                 var inputDialogResult = viewManager.ShowExtendedInputDialog(UIResources.LoyaltyServiceName, string.Format(UIResources.EnterQuantityWithMaxCurrencySum, maxSum, CoreData.CurrencyName),
                                                                     new ExtendedInputDialogSettings { NumericInputMode = NumericInputMode.Decimal, TabTitleNumericString = UIResources.EnterQuantity }, null, null);
                 // Cancelling the dialog or entering 0 removes the payment item.
