@@ -221,7 +221,7 @@ namespace Get.Front.TalreRex.Core
 				viewManager.ShowErrorPopup(UIResources.CheckEthernetConnection);
 				_paymentProcessorHelper.DeletePayment(order, paymentItem, operationService, credentials);
 			}
-			catch (PaymentActionFailedException error)
+			catch (PaymentActionFailedException)
 			{
 				if (_settingsHelper.TryGetCredentials(out ICredentials credentials) == false)
 				{
@@ -234,7 +234,7 @@ namespace Get.Front.TalreRex.Core
 
 				throw;
 			}
-			catch (Exception error)
+			catch (Exception)
 			{
 				if (_settingsHelper.TryGetCredentials(out ICredentials credentials) == false)
 				{
