@@ -95,7 +95,7 @@ namespace Get.Front.TalreRex.Helpers
             {
                 // A body that parses as an error response with a description yields that
                 // description; otherwise a message is built from status, reason and raw body.
-                if (TryGetErrorResponse<TResult>(response, out var authorizationErrorResponse))
+                if (TryGetErrorResponse(response, out var authorizationErrorResponse))
                 {
                     httpCallerException = new HttpCallerException(authorizationErrorResponse.ErrorDescription);
                 }
@@ -113,7 +113,7 @@ namespace Get.Front.TalreRex.Helpers
             }
             return httpCallerException;
         }
-        private bool TryGetErrorResponse<TResult>(string response, out AuthorizationErrorResponse errorResponse)
+        private bool TryGetErrorResponse(string response, out AuthorizationErrorResponse errorResponse)
         {
             try
             {
