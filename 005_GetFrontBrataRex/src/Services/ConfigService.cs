@@ -113,7 +113,7 @@ namespace Get.Front.BrataRex.Services
 
                         // The cached token is dropped first so the login below uses the new
                         // settings rather than the old session.
-                        httpCallService.ReomveLoginResponse();
+                        httpCallService.RemoveLoginResponse();
 
                         var loyaltyService = ServiceFactory.GetService<ILoyaltyService>();
 

@@ -149,7 +149,7 @@ namespace Get.Front.BrataRex.Services
             _loginResponse = loginResponse;
         }
 
-        public void ReomveLoginResponse()
+        public void RemoveLoginResponse()
         {
             _loginResponse = null;
         }

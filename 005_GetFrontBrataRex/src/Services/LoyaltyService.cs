@@ -38,7 +38,7 @@ namespace Get.Front.BrataRex.Services
                 });
 
             // Cleared first so the login request is never sent with an old token.
-            _httpCallService.ReomveLoginResponse();
+            _httpCallService.RemoveLoginResponse();
             // Blocks on the async call; ConfigureAwait(false) keeps the continuation off the
             // calling context, which prevents a deadlock on the UI thread.
             var result = _httpCallService.SendAsync<LoginResponse>("/login", HttpMethod.Post, requestContent)

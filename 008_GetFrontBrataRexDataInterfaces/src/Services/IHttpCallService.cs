@@ -23,6 +23,6 @@ namespace Get.Front.BrataRex.Data.Interfaces.Services
 
         void SaveLoginResponse(LoginResponse loginResponse);
 
-        void ReomveLoginResponse();
+        void RemoveLoginResponse();
     }
 }
