@@ -11,13 +11,13 @@ namespace Get.Front.BrataRex.Data.Dto.HttpResponse
         [JsonProperty("status")]
         public string Status { get; set; }
         [JsonProperty("errors")]
-        public List<ErrorProdut> Errors { get; set; }        
+        public List<OrderError> Errors { get; set; }        
     }
 
     /// <summary>
     /// Each entry identifies a rejected order only by its phone number.
     /// </summary>
-    public class ErrorProdut
+    public class OrderError
     {
         [JsonProperty("mobile")]
         public string Mobile { get; set; }
