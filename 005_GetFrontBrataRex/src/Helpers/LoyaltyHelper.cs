@@ -112,7 +112,7 @@ namespace Get.Front.BrataRex.Helpers {
             try {
                 // Only closed orders that were never sent are retried; a null list from storage
                 // means nothing is done.
-                List<CustomData> data = _customDataService.GetAll()?.Where(i => i.OrderClosed && !i.OrderSended)?.ToList() ?? new List<CustomData>();
+                List<CustomData> data = _customDataService.GetAllClosed()?.Where(i => i.OrderClosed && !i.OrderSended)?.ToList() ?? new List<CustomData>();
                 if (!data.Any()) {
                     return;
                 }

@@ -114,7 +114,7 @@ namespace Get.Front.BrataRex.Services
             }
         }
 
-        public List<CustomData> GetAll()
+        public List<CustomData> GetAllClosed()
         {
             var customDatas = new List<CustomData>();
 

@@ -25,6 +25,6 @@ namespace Get.Front.BrataRex.Data.Interfaces.Services
         /// <summary>
         /// Records of closed orders.
         /// </summary>
-        List<CustomData> GetAll();
+        List<CustomData> GetAllClosed();
     }
 }
