@@ -94,7 +94,7 @@ namespace Get.Front.BrataRex.Core
                 // opens. Every other parameter keeps its own options.
                 foreach (IBaseParameter parameter in parameters)
                 {
-                    parameter.SelectionOptions = SettingsHelper.DefalutlChooserForBoolean;
+                    parameter.SelectionOptions = SettingsHelper.DefaultChooserForBoolean;
                 }
 
                 service.ConfigManager.OpenEditorView(service.ConfigManager.GetAllParameters<IBaseParameter>());

@@ -30,7 +30,7 @@ namespace Get.Front.BrataRex.Helpers {
         /// <summary>
         /// возвращает список значений для чузера из типа Bool
         /// </ summary>
-        internal static List<ConfigOption> DefalutlChooserForBoolean {
+        internal static List<ConfigOption> DefaultChooserForBoolean {
             // A new list is built on every read, so callers can change it freely. The option for
             // true carries the key "0" and false carries "1".
             get {

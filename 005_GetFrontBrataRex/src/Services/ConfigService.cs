@@ -34,7 +34,7 @@ namespace Get.Front.BrataRex.Services
         internal static readonly ConfigParameter<string> Password = new ConfigParameter<string>(CoreData.PasswordParamName, string.Empty);
         
         internal readonly ConfigParameter<string> Pin = new ConfigParameter<string>(CoreData.PinParamName, CoreData.DefaultPin);
-        internal readonly ConfigParameter<ConfigOption> FullLog = new ConfigParameter<ConfigOption>(CoreData.FullLogParamName, SettingsHelper.DefalutlChooserForBoolean.Last());
+        internal readonly ConfigParameter<ConfigOption> FullLog = new ConfigParameter<ConfigOption>(CoreData.FullLogParamName, SettingsHelper.DefaultChooserForBoolean.Last());
         internal ConfigManager ConfigManager;
         internal List<IBaseParameter> BaseParameters;
 
