@@ -53,7 +53,7 @@ namespace Get.Front.BrataRex.Core
                     .Where(eventArgs => eventArgs.Entity.Status == OrderStatus.Closed)
                     .Subscribe(SendClosedOrder),
                 PluginContext.Notifications.OrderSplittedByCashRegisters
-                    .Subscribe(SplitedByCashRegisters),
+                    .Subscribe(SplitByCashRegisters),
                 PluginContext.Notifications.NavigatingToPaymentScreen
                     .Subscribe(BeforeNavigatingToPaymentScreen),
             };
@@ -184,7 +184,7 @@ namespace Get.Front.BrataRex.Core
         /// registers. If the order was already closed, written-off bonuses are first sent back to
         /// the service.
         /// </summary>
-        internal void SplitedByCashRegisters((IOrder order, Guid[] guestsOfOtherCashRegisters, IUser user) tuple)
+        internal void SplitByCashRegisters((IOrder order, Guid[] guestsOfOtherCashRegisters, IUser user) tuple)
         {
             try
             {
