@@ -28,8 +28,8 @@ namespace Get.Front.BrataRex.Helpers {
 
         public HttpClient GetHttpClient(LoginResponse loginResponse) {
             string baseUrl = string.IsNullOrEmpty(_settingsHelper.BaseUrl) ? CoreData.DefaultBaseUrl : _settingsHelper.BaseUrl;
-            var lastSoidx = baseUrl.LastIndexOf("/");
-            baseUrl = baseUrl.EndsWith("/") ? baseUrl.Remove(lastSoidx) : baseUrl;
+            var lastSlashIndex = baseUrl.LastIndexOf("/");
+            baseUrl = baseUrl.EndsWith("/") ? baseUrl.Remove(lastSlashIndex) : baseUrl;
             if (!Uri.TryCreate(baseUrl, UriKind.Absolute, out Uri uri)) {
                 _log.Error($"Failed to get uri from string {baseUrl}. Will use default value: {CoreData.DefaultBaseUrl}");
                 PluginContext.Operations.AddErrorMessage(
