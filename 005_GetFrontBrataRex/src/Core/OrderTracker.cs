@@ -110,7 +110,7 @@ namespace Get.Front.BrataRex.Core
             }
             catch (Exception e)
             {
-                ((ILog)_log).Error(e);
+                _log.Error(e);
                 tuple.viewManager.ShowErrorPopup(e.Message);
                 // After logging and showing the error, a failure is raised to the caller as
                 // OperationCanceledException rather than swallowed.

@@ -40,7 +40,7 @@ namespace Get.Front.BrataRex.Extensions {
         private static void PrintError(ILog log, Exception ex) {
             // The setting is read on every logged error, so a change in the settings applies
             // without a restart.
-            bool fullLogMode = ((SettingsHelper)ServiceFactory.GetService<ISettingsHelper>()).FullLog;
+            bool fullLogMode = ServiceFactory.GetService<ISettingsHelper>().FullLog;
 
             if (fullLogMode) {
                 log.Error($"{ex}");
@@ -60,7 +60,7 @@ namespace Get.Front.BrataRex.Extensions {
                 log.Error($"[{source}] - {message}");
             }
 
-            var fullLogMode = ((SettingsHelper)ServiceFactory.GetService<ISettingsHelper>()).FullLog;
+            var fullLogMode = ServiceFactory.GetService<ISettingsHelper>().FullLog;
 
             log.Error(fullLogMode ? $"[{source}] - {ex}" : $"[{source}] - {ex.Message}");
         }
