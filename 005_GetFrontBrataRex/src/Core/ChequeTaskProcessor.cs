@@ -55,10 +55,10 @@ namespace Get.Front.BrataRex.Core {
 
 
         public void AfterDoCheckAction(ChequeTask chequeTask, PostResult result, ICashRegisterInfo device, IViewManager viewManager) {
-            ICustomDataService customData = ServiceFactory.GetService<ICustomDataService>();
+            ICustomDataService customDataService = ServiceFactory.GetService<ICustomDataService>();
 
             // пробуем достать информацию о заказе
-            if (!customData.TryGet(chequeTask.OrderId, out CustomData data)) {
+            if (!customDataService.TryGet(chequeTask.OrderId, out CustomData data)) {
                 return;
             }
 
@@ -81,7 +81,7 @@ namespace Get.Front.BrataRex.Core {
             // дополняем информацию о заказе линком
             data.ReceiptLink = chequeLink;
             // The stored entry is overwritten with the link added.
-            customData.AddOrUpdate(data);
+            customDataService.AddOrUpdate(data);
         }
 
 
