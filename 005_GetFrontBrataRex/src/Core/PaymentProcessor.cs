@@ -219,11 +219,11 @@ namespace Get.Front.BrataRex.Core
                 // A null response from the loyalty service is turned into
                 // PaymentActionFailedException, which the catch below answers by removing the
                 // payment and rethrowing.
-                var getLoyaltityResponse = _loyaltyService.GetLoyalty(getLoyaltyRequest) ?? throw new PaymentActionFailedException(UIResources.CheckBalanceFailedOnPaymentScreen, false);
+                var getLoyaltyResponse = _loyaltyService.GetLoyalty(getLoyaltyRequest) ?? throw new PaymentActionFailedException(UIResources.CheckBalanceFailedOnPaymentScreen, false);
 
                 // The balance is refreshed from the service before each dialog, so the cap below
                 // uses the current value, not a cached one.
-                tngClient.BonusBalance = getLoyaltityResponse.BonusBalance;
+                tngClient.BonusBalance = getLoyaltyResponse.BonusBalance;
 
                 // Если сумма возможных бонусов равна 0, то откатываем платеж оплаты
                 if (tngClient.BonusBalance <= 0)

@@ -199,18 +199,18 @@ namespace Get.Front.BrataRex.Helpers
             {
                 return false;
             }
-            var loyality = _loyaltyService.GetLoyalty(new GetLoyaltyRequest
+            var loyalty = _loyaltyService.GetLoyalty(new GetLoyaltyRequest
             {
                 Mobile = customData.Mobile,
             });
-            if (loyality is null)
+            if (loyalty is null)
             {
                 PluginContext.Operations.AddErrorMessage(
                     string.Format(UIResources.CheckBalanceFailed, customData.BonusBalance), CoreData.InstanceFullName);
                 return false;
             }
 
-            customData.BonusBalance = loyality.BonusBalance;
+            customData.BonusBalance = loyalty.BonusBalance;
             _customDataService.AddOrUpdate(customData);
 
             // Reads the record back after saving, so the caller gets what the store now holds.

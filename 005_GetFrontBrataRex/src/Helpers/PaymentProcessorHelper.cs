@@ -268,13 +268,13 @@ namespace Get.Front.BrataRex.Helpers
             {
                 throw new PaymentActionFailedException(UIResources.OrderAlreadySentEarlierBonusAmountDoesNotMatch);
             }
-            var loyality = _loyaltyService.GetLoyalty(new GetLoyaltyRequest {
+            var loyalty = _loyaltyService.GetLoyalty(new GetLoyaltyRequest {
                 Mobile = customData.Mobile,
             })
             ?? throw new PaymentActionFailedException(UIResources.CheckBalanceFailedOnPaymentScreen);
 
             // The balance is fetched fresh on each payment. The stored value may be out of date.
-            customData.BonusBalance = loyality.BonusBalance;
+            customData.BonusBalance = loyalty.BonusBalance;
             if (customData.BonusBalance == 0)
             {
                 throw new PaymentActionFailedException(UIResources.MaxBonusSumZero);
