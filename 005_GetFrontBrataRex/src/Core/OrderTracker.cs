@@ -72,7 +72,7 @@ namespace Get.Front.BrataRex.Core
 
                 // Refreshes the balance from the bonus service, so the amount offered is current
                 // rather than a cached value.
-                if (!_orderHelper.UpdateBonusBalance((tuple.order, tuple.operationService, tuple.viewManager), out var loyaltyResponse))
+                if (!_orderHelper.UpdateBonusBalance((tuple.order, tuple.operationService, tuple.viewManager), out var updatedCustomData))
                     return;
 
                 if (!_settingsHelper.TryGetCredentials(out var credentials))
@@ -80,7 +80,7 @@ namespace Get.Front.BrataRex.Core
 
                 // A zero or negative balance cannot cover anything, so the cashier is told and no
                 // payment is added.
-                if (loyaltyResponse.BonusBalance <= 0)
+                if (updatedCustomData.BonusBalance <= 0)
                 {
                     tuple.viewManager.ShowOkPopup(CoreData.LoyaltyServiceName, UIResources.MaxBonusSumZeroPaymentWillNotBeAdded);
                     return;
@@ -95,14 +95,14 @@ namespace Get.Front.BrataRex.Core
 
                 // The offer shows the order total and the full balance, and the cashier must
                 // confirm it.
-                if (!tuple.viewManager.ShowOkCancelPopup(CoreData.LoyaltyServiceName, string.Format(UIResources.WantAddBonusPaymentToOrder, tuple.order.ResultSum, loyaltyResponse.BonusBalance), UIResources.Yes, UIResources.No))
+                if (!tuple.viewManager.ShowOkCancelPopup(CoreData.LoyaltyServiceName, string.Format(UIResources.WantAddBonusPaymentToOrder, tuple.order.ResultSum, updatedCustomData.BonusBalance), UIResources.Yes, UIResources.No))
                     return;
 
                 // The payment is requested for the full balance. The amount actually applied
                 // depends on AddPayment.
-                if (_paymentProcessorHelper.AddPayment((tuple.order, tuple.operationService, tuple.viewManager), loyaltyResponse.BonusBalance))
+                if (_paymentProcessorHelper.AddPayment((tuple.order, tuple.operationService, tuple.viewManager), updatedCustomData.BonusBalance))
                 {
-                    tuple.viewManager.ShowOkPopup(CoreData.LoyaltyServiceName, string.Format(UIResources.PaymentAddedAfterUpdateBalance, loyaltyResponse.BonusBalance));
+                    tuple.viewManager.ShowOkPopup(CoreData.LoyaltyServiceName, string.Format(UIResources.PaymentAddedAfterUpdateBalance, updatedCustomData.BonusBalance));
                     return;
                 }
 
