@@ -70,8 +70,7 @@ namespace Get.Front.BrataRex.Services
                 PluginContext.Operations.TryRemoveCustomData(key);
             }
 
-            var customDataS = JsonConvert.SerializeObject(customData);
-            PluginContext.Operations.AddOrUpdateCustomData(key, customDataS);
+            PluginContext.Operations.AddOrUpdateCustomData(key, JsonConvert.SerializeObject(customData));
 
             if (_settingsHelper.FullLog)
             {

@@ -64,12 +64,10 @@ namespace Get.Front.BrataRex.Services
                 });
             }
 
-            var result = _httpCallService.SendAsync<GetLoyaltyResponse, GetLoyaltyRequest>("/get_loaylity", HttpMethod.Get, "application/json", request)
+            return _httpCallService.SendAsync<GetLoyaltyResponse, GetLoyaltyRequest>("/get_loaylity", HttpMethod.Get, "application/json", request)
                 .ConfigureAwait(false)
                 .GetAwaiter()
                 .GetResult();
-
-            return result;
         }
 
         public bool SetLoaylity(SetLoaylityRequest request, bool isRefund)
