@@ -83,11 +83,11 @@ namespace Get.Front.BrataRex.Services
 
                 var settingsHelper = ServiceFactory.GetService<ISettingsHelper>();
 
-                var isNeedAuthorization = false;
+                var isAuthorizationDone = false;
                 var hasError = false;
 
                 // URL, username and password share one re-authorization: after the first of them
-                // is handled, the others are skipped through isNeedAuthorization.
+                // is handled, the others are skipped through isAuthorizationDone.
                 foreach (var modifiedParameter in e.ModifiedParameters)
                 {
                     if (modifiedParameter.Name.Equals(CoreData.PinParamName))
@@ -104,7 +104,7 @@ namespace Get.Front.BrataRex.Services
                         modifiedParameter.Name.Equals(CoreData.UsernameParamName) ||
                         modifiedParameter.Name.Equals(CoreData.PasswordParamName))
                     {
-                        if (isNeedAuthorization)
+                        if (isAuthorizationDone)
                         {
                             continue;
                         }
@@ -130,7 +130,7 @@ namespace Get.Front.BrataRex.Services
                             _log.Error("Incorrect base url or username or password after updating data in configuration settings.");
                         }
 
-                        isNeedAuthorization = true;
+                        isAuthorizationDone = true;
                     }
                 }
 
