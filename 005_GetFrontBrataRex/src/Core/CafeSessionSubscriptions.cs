@@ -50,7 +50,7 @@ namespace Get.Front.BrataRex.Core {
                 // result from the API is replaced by an empty list.
                 List<IOrder> closedOrders = PluginContext.Operations
                     .GetOrders(false, false)
-                    ?.Where(PaymentTypeExist)
+                    ?.Where(IsClosedWithBonusPayment)
                     ?.ToList() ?? new List<IOrder>();
                 _log.Info($"Closed orders count: {closedOrders.Count}");
 
@@ -95,7 +95,7 @@ namespace Get.Front.BrataRex.Core {
         /// Only closed orders count; open and deleted orders are left out even if they hold a bonus
         /// payment.
         /// </summary>
-        private bool PaymentTypeExist(IOrder order) {
+        private bool IsClosedWithBonusPayment(IOrder order) {
             if (order.Status == OrderStatus.Closed)
                 return order.Payments.Any(payment => payment.Type.Id.Equals(PaymentProcessor.PaymentType.Id));
 
