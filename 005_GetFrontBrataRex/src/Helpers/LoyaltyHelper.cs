@@ -31,8 +31,8 @@ namespace Get.Front.BrataRex.Helpers {
         public List<Item> GetMagOrderItems(IOrder order) {
             try {
                 List<Item> orderItems = new List<Item>();
-                var itemsServiceResultSum = decimal.Zero;
-                var itemsResultSum = decimal.Zero;
+                var modifiersResultSum = decimal.Zero;
+                var itemWithModifiersSum = decimal.Zero;
                 foreach (var orderItem in order.Items.Where(i => !i.Deleted)) {
                     // Обработка позиции заказа.
                     if (orderItem is IOrderProductItem orderProductItem) {
@@ -43,8 +43,8 @@ namespace Get.Front.BrataRex.Helpers {
                         // Only modifiers that are not deleted and have a positive cost are added;
                         // null modifiers count as zero. For example a line of 300 with modifiers
                         // of 50 and 0 gives 350.
-                        itemsServiceResultSum = orderProductItem.AssignedModifiers?.Where(m => !m.Deleted && m.Cost > decimal.Zero).Sum(i => i.ResultSum) ?? default;
-                        itemsResultSum = itemResultSum + itemsServiceResultSum;
+                        modifiersResultSum = orderProductItem.AssignedModifiers?.Where(m => !m.Deleted && m.Cost > decimal.Zero).Sum(i => i.ResultSum) ?? default;
+                        itemWithModifiersSum = itemResultSum + modifiersResultSum;
 
                         if (itemFromList != null) {
                             orderItems.Remove(itemFromList);
@@ -54,7 +54,7 @@ namespace Get.Front.BrataRex.Helpers {
                             ItemCode = orderProductItem.Product.Number,
                             ItemCount = itemFromList != null ? itemFromList.ItemCount + orderProductItem.Amount : orderProductItem.Amount,
                             ItemUnit = orderProductItem.Product.MeasuringUnitName,
-                            ItemPrice = itemFromList != null ? (itemFromList.ItemPrice + itemsResultSum) : itemsResultSum,
+                            ItemPrice = itemFromList != null ? (itemFromList.ItemPrice + itemWithModifiersSum) : itemWithModifiersSum,
                         });
 
                     }
@@ -65,8 +65,8 @@ namespace Get.Front.BrataRex.Helpers {
                         // plain lines of the same product.
                         Item itemFromList = orderItems.SingleOrDefault(i => i.ItemCode.Equals(orderCompoundItem.PrimaryComponent.Product.Number));
                         var itemResultSum = orderCompoundItem.PrimaryComponent.ResultSum;
-                        itemsServiceResultSum = orderCompoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > decimal.Zero).Sum(m => m.ResultSum) ?? default;
-                        itemsResultSum = itemResultSum + itemsServiceResultSum;
+                        modifiersResultSum = orderCompoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > decimal.Zero).Sum(m => m.ResultSum) ?? default;
+                        itemWithModifiersSum = itemResultSum + modifiersResultSum;
 
                         if (itemFromList != null) {
                             orderItems.Remove(itemFromList);
@@ -76,7 +76,7 @@ namespace Get.Front.BrataRex.Helpers {
                             ItemCode = orderCompoundItem.PrimaryComponent.Product.Number,
                             ItemCount = itemFromList != null ? itemFromList.ItemCount + orderCompoundItem.Amount : orderCompoundItem.Amount,
                             ItemUnit =  orderCompoundItem.PrimaryComponent.Product.MeasuringUnitName,
-                            ItemPrice = itemFromList != null ? (itemFromList.ItemPrice + itemsResultSum) : itemsResultSum,
+                            ItemPrice = itemFromList != null ? (itemFromList.ItemPrice + itemWithModifiersSum) : itemWithModifiersSum,
                         });
                     }
                 }
