@@ -21,9 +21,9 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
         private readonly Resto.Front.Api.ILog _logger;
         private readonly ICredentials _credentials = Resto.Front.Api.PluginContext.Operations.GetDefaultCredentials();
 
-        public OrderHelper(Resto.Front.Api.ILog loggger)
+        public OrderHelper(Resto.Front.Api.ILog logger)
         {
-            _logger = loggger;
+            _logger = logger;
         }
 
         /// <summary>
@@ -32,17 +32,17 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
         /// </summary>
         public decimal CalculateTotalMarkup(IEnumerable<IAppliedDiscountItem> appliedDiscounts)
         {
-            decimal num = 0;
+            decimal totalMarkup = 0;
 
             foreach (var appliedDiscount in appliedDiscounts)
             {
                 foreach (var sum in appliedDiscount.DiscountSumByOrderItemId.Values.Where(i => i < 0))
                 {
-                    num += sum;
+                    totalMarkup += sum;
                 }
             }
 
-            return Math.Abs(num);
+            return Math.Abs(totalMarkup);
         }
 
         /// <summary>
@@ -289,17 +289,17 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
         /// </summary>
         private decimal CalculateOrderItemMarkup(Guid orderItemId, IEnumerable<IAppliedDiscountItem> appliedDiscounts)
         {
-            decimal num = 0;
+            decimal markupSum = 0;
 
             foreach (var appliedDiscount in appliedDiscounts)
             {
-                if (appliedDiscount.DiscountSumByOrderItemId.TryGetValue(orderItemId, out var num2) && num2 < 0)
+                if (appliedDiscount.DiscountSumByOrderItemId.TryGetValue(orderItemId, out var sum) && sum < 0)
                 {
-                    num += num2;
+                    markupSum += sum;
                 }
             }
 
-            return Math.Abs(num);
+            return Math.Abs(markupSum);
         }
 
     }
