@@ -122,8 +122,8 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var isFullLog = _configService.ConfigManager.GetParameter<ConfigOption>(PluginConfigHelper.FullLogParamName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var isFullLog = configService.ConfigManager.GetParameter<ConfigOption>(PluginConfigHelper.FullLogParamName);
                 // The option id is parsed as a boolean, so an id that is not "True" or "False"
                 // throws here; a missing parameter means off.
                 return isFullLog != null && bool.Parse(isFullLog.Value.Id);
@@ -133,13 +133,13 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramBaseAddress = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.BaseAddressName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramBaseAddress = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.BaseAddressName);
                 if (paramBaseAddress == null || string.IsNullOrEmpty(paramBaseAddress.Value))
                 {
                     // An empty value counts as unset, so the default from ConfigService is used;
                     // that default is string.Empty, so the result can still be empty.
-                    return _configService.BaseAddress.Value;
+                    return configService.BaseAddress.Value;
                 }
                 return paramBaseAddress.Value;
             }
@@ -148,14 +148,14 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var parameter = _configService.ConfigManager.GetParameter<ConfigOption>(PluginConfigHelper.SelnorenDiscountName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var parameter = configService.ConfigManager.GetParameter<ConfigOption>(PluginConfigHelper.SelnorenDiscountName);
                 // Only a missing parameter falls back here. Either branch throws when the id is
                 // not a Guid, for example when there are no discount types and the default option
                 // is null.
                 if (parameter == null)
                 {
-                    return Guid.Parse(_configService.SelnorenDiscountId.Value.Id);
+                    return Guid.Parse(configService.SelnorenDiscountId.Value.Id);
                 }
                 return Guid.Parse(parameter.Value.Id);
             }
@@ -165,11 +165,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramExternalOperationsServiceName = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.ExternalOperationsServiceName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramExternalOperationsServiceName = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.ExternalOperationsServiceName);
                 if (paramExternalOperationsServiceName == null || string.IsNullOrEmpty(paramExternalOperationsServiceName.Value))
                 {
-                    return _configService.ExternalOperationsServiceName.Value;
+                    return configService.ExternalOperationsServiceName.Value;
                 }
                 return paramExternalOperationsServiceName.Value;
             }
@@ -178,11 +178,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramAuthorizationToken = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.AuthorizationTokenName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramAuthorizationToken = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.AuthorizationTokenName);
                 if (paramAuthorizationToken == null || string.IsNullOrEmpty(paramAuthorizationToken.Value))
                 {
-                    return _configService.AuthorizationToken.Value;
+                    return configService.AuthorizationToken.Value;
                 }
                 return paramAuthorizationToken.Value;
             }
@@ -191,11 +191,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramXMerchantID = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.XMerchantIDName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramXMerchantID = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.XMerchantIDName);
                 if (paramXMerchantID == null || string.IsNullOrEmpty(paramXMerchantID.Value))
                 {
-                    return _configService.XMerchantID.Value;
+                    return configService.XMerchantID.Value;
                 }
                 return paramXMerchantID.Value;
             }
@@ -204,11 +204,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramXStoreID = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.XStoreIDName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramXStoreID = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.XStoreIDName);
                 if (paramXStoreID == null || string.IsNullOrEmpty(paramXStoreID.Value))
                 {
-                    return _configService.XStoreID.Value;
+                    return configService.XStoreID.Value;
                 }
                 return paramXStoreID.Value;
             }
@@ -217,11 +217,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramXCashID = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.XCashIDName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramXCashID = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.XCashIDName);
                 if (paramXCashID == null || string.IsNullOrEmpty(paramXCashID.Value))
                 {
-                    return _configService.XCashID.Value;
+                    return configService.XCashID.Value;
                 }
                 return paramXCashID.Value;
             }
@@ -230,11 +230,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
         {
             get
             {
-                var _configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var paramApiVersion = _configService.ConfigManager.GetParameter<string>(PluginConfigHelper.ApiVersionName);
+                var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
+                var paramApiVersion = configService.ConfigManager.GetParameter<string>(PluginConfigHelper.ApiVersionName);
                 if (paramApiVersion == null || string.IsNullOrEmpty(paramApiVersion.Value))
                 {
-                    return _configService.ApiVersion.Value;
+                    return configService.ApiVersion.Value;
                 }
                 return paramApiVersion.Value;
             }

@@ -143,8 +143,8 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
 
                 // Resolved at call time rather than injected, so the handler comes from the
                 // container as it stands at refund time.
-                var _orderHandler = DependencyInjectionContainer.GetService<IOrderHandler>();
-                _orderHandler.CancelPayment(order, source);
+                var orderHandler = DependencyInjectionContainer.GetService<IOrderHandler>();
+                orderHandler.CancelPayment(order, source);
             }
             catch (Exception ex)
             {
