@@ -269,7 +269,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
                 }
 
                 // The result is not used; the call only resolves the client from the container.
-                var _apiClient = DependencyInjectionContainer.GetService<IApiClient>();
+                _ = DependencyInjectionContainer.GetService<IApiClient>();
 
                 return IsConfigValid;
             }

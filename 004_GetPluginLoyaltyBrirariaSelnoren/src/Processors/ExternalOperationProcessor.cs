@@ -439,7 +439,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             var markAsClosedRequest = new MarkAsClosedOrRefundRequest(0);
             // The temporary order is closed in the service before points are recalculated against
             // the new order id.
-            var isMarked = _apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.MarkAsClosed(tempGuestOrderId), markAsClosedRequest).Result;
+            _ = _apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.MarkAsClosed(tempGuestOrderId), markAsClosedRequest).Result;
 
             // Whole points equal to the loyalty payment sum are spent again on the new order id.
             var pointsRecalculateRequest = new PointsRecalculateRequest((int)paymentSum);
@@ -482,15 +482,13 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
 
             _logger.Info($"Moved external data from temporary order #{tempOrder.Number} to new order #{realOrder.Number}");
 
-            var loyaltyResponse = new LoyaltyOrderChangedResponse
+            return new LoyaltyOrderChangedResponse
             {
                 PaymentSystemKey = paymentSystemKey,
                 ApprovedSum = (int)(paymentSum * 100),
                 Receipt = null,
                 AdditionalInfo = new AdditionalInfo { OrderId = tempOrder.Id }
             };
-
-            return loyaltyResponse;
         }
 
         private void CancelOrder(IOrder order)
@@ -498,7 +496,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             // The order is marked closed in the service first, then the loyalty discount is
             // removed from the local order.
             var request = new MarkAsClosedOrRefundRequest(0);
-            var isCancelled = _apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.MarkAsClosed(order.Id), request).Result;
+            _ = _apiClient.PostAsync<MarkAsClosedOrRefundRequest, bool>(ApiEndpoints.MarkAsClosed(order.Id), request).Result;
             _orderHelper.RemoveSelnorenDiscount(order);
         }
 
