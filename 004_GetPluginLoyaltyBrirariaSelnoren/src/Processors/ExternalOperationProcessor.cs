@@ -236,7 +236,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             // MaxSum is in minor currency units. Points times rate is cut to a whole number before
             // the multiply by 100, so 151 points at rate 0.5 gives 75.5, then 75, then 7500, and
             // the fraction is lost.
-            holdAuthResponse.MaxSum = (int)((decimal)response.PointCalcResult.AvailablePoints * response.PointCalcResult.PointRate) * 100;
+            holdAuthResponse.MaxSum = (int)(response.PointCalcResult.AvailablePoints * response.PointCalcResult.PointRate) * 100;
             // Points are scaled by 100 the same way as MaxSum, so 150 available points are
             // reported as 15000.
             holdAuthResponse.Points = response.PointCalcResult.AvailablePoints * 100;
