@@ -31,7 +31,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
             // not as deletion before close.
             _closedOrdersIds = Resto.Front.Api.PluginContext.Operations.GetOrders(false, true)
                 .Where(i => i.Status == Resto.Front.Api.Data.Orders.OrderStatus.Closed)
-                .Where(o => !string.IsNullOrEmpty(Resto.Front.Api.PluginContext.Operations.TryGetOrderExternalDataByKey(o, "SelnorenLoyaltyPluginKey")))
+                .Where(o => !string.IsNullOrEmpty(Resto.Front.Api.PluginContext.Operations.TryGetOrderExternalDataByKey(o, SelnorenLoyaltyPlugin.ExternalDataKey)))
                 .Select(o => o.Id).ToList();
         }
 

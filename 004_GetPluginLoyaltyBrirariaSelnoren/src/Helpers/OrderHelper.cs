@@ -133,7 +133,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
             try
             {
                 var order = Resto.Front.Api.PluginContext.Operations.GetOrderById(orderId);
-                var json = Resto.Front.Api.PluginContext.Operations.TryGetOrderExternalDataByKey(order, "SelnorenLoyaltyPluginKey");
+                var json = Resto.Front.Api.PluginContext.Operations.TryGetOrderExternalDataByKey(order, SelnorenLoyaltyPlugin.ExternalDataKey);
                 // Deserialize is skipped for null or empty text, since it throws on null.
                 return string.IsNullOrEmpty(json) ? null : JsonSerializer.Deserialize<ExternalDataInfo>(json);
             }
@@ -154,7 +154,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
             {
                 IOrder order = Resto.Front.Api.PluginContext.Operations.GetOrderById(orderId);
                 Resto.Front.Api.PluginContext.Operations.AddOrderExternalData(
-                    "SelnorenLoyaltyPluginKey",
+                    SelnorenLoyaltyPlugin.ExternalDataKey,
                     JsonSerializer.Serialize(externalData),
                     false,
                     order,
@@ -228,7 +228,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Helpers
                     editSession.DeleteDiscount(discount, order);
                 }
 
-                editSession.DeleteOrderExternalData("SelnorenLoyaltyPluginKey", order);
+                editSession.DeleteOrderExternalData(SelnorenLoyaltyPlugin.ExternalDataKey, order);
                 Resto.Front.Api.PluginContext.Operations.SubmitChanges(editSession, _credentials);
             }
             catch (Exception ex)

@@ -478,7 +478,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             // The temporary order is read again so its current state is passed when the plugin
             // data key is removed from it.
             tempOrder = PluginContext.Operations.TryGetOrderById(tempGuestOrderId);
-            PluginContext.Operations.DeleteOrderExternalData("SelnorenLoyaltyPluginKey", tempOrder, _credentials);
+            PluginContext.Operations.DeleteOrderExternalData(SelnorenLoyaltyPlugin.ExternalDataKey, tempOrder, _credentials);
 
             _logger.Info($"Moved external data from temporary order #{tempOrder.Number} to new order #{realOrder.Number}");
 

@@ -57,7 +57,7 @@ public class PluginServicesInitializer : IPluginServicesInitializer
             // when order closure, we need to send data to Selnoren Briraria
             _subscriptions = new CompositeDisposable
             {
-                PluginContext.Notifications.OrderChanged.Select(i => i.Entity).Where(x => x.Status == OrderStatus.Closed).Where(o => !string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(o, "SelnorenLoyaltyPluginKey"))).Subscribe(_orderHandler.OnOrderClosed),
+                PluginContext.Notifications.OrderChanged.Select(i => i.Entity).Where(x => x.Status == OrderStatus.Closed).Where(o => !string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(o, SelnorenLoyaltyPlugin.ExternalDataKey))).Subscribe(_orderHandler.OnOrderClosed),
                 PluginContext.Notifications.BeforeDeleteOrder.Subscribe(_orderHandler.OrderDeleted),
                 PluginContext.Notifications.OrderStorned.Subscribe(_orderHandler.OnReturnOrder),
 
@@ -83,14 +83,14 @@ public class PluginServicesInitializer : IPluginServicesInitializer
             else
             {
                 _logger.Error("Error registering external operations, please configure the configuration file");
-                PluginContext.Operations.AddErrorMessage(Resources.ExternalOpsRegistrationError, "SelnorenLoyaltyPlugin");
+                PluginContext.Operations.AddErrorMessage(Resources.ExternalOpsRegistrationError, PluginConfigHelper.PluginName);
             }
 
             // при старте плагина проверяем наличие в iiko типа скидки, который указан в конфиге
             if (PluginContext.Operations.GetDiscountTypes().FirstOrDefault(i => i.Id == PluginSettingsHelper.SelnorenDiscountId) == null)
             {
                 _logger.Error($"SELNOREN DiscountType not found. Id={PluginSettingsHelper.SelnorenDiscountId}");
-                PluginContext.Operations.AddErrorMessage(String.Format(Resources.DiscountNotFound, PluginSettingsHelper.SelnorenDiscountId), "SelnorenLoyaltyPlugin");
+                PluginContext.Operations.AddErrorMessage(String.Format(Resources.DiscountNotFound, PluginSettingsHelper.SelnorenDiscountId), PluginConfigHelper.PluginName);
             }
         }
         catch (ReflectionTypeLoadException ex)
@@ -118,7 +118,7 @@ public class PluginServicesInitializer : IPluginServicesInitializer
         // With none found, the error is shown and SelnorenLoyaltyPlugin.PaymentType becomes null.
         if (paymentTypes.Count == 0)
         {
-            PluginContext.Operations.AddErrorMessage(String.Format(Resources.PaymentTypeNotFound, _paymentProcessor.PaymentSystemKey), "SelnorenLoyaltyPlugin");
+            PluginContext.Operations.AddErrorMessage(String.Format(Resources.PaymentTypeNotFound, _paymentProcessor.PaymentSystemKey), PluginConfigHelper.PluginName);
             return null;
         }
 
