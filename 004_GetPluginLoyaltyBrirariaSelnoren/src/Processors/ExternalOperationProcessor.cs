@@ -73,7 +73,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
                 purchases,
                 order.Tables.FirstOrDefault().Number);
 
-            var response = _apiClient.PostAsync<PosOrdersRequest, PosOrdersResponse>("pos-orders", request).GetAwaiter().GetResult();
+            var response = _apiClient.PostAsync<PosOrdersRequest, PosOrdersResponse>(ApiEndpoints.PosOrders, request).GetAwaiter().GetResult();
 
             if (response == null || string.IsNullOrEmpty(response.OrderId))
             {
@@ -411,7 +411,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
                 purchases,
                 tempOrder.Tables.FirstOrDefault().Number);
 
-            var response = _apiClient.PostAsync<PosOrdersRequest, PosOrdersResponse>("pos-orders", postOrderRequest).GetAwaiter().GetResult();
+            var response = _apiClient.PostAsync<PosOrdersRequest, PosOrdersResponse>(ApiEndpoints.PosOrders, postOrderRequest).GetAwaiter().GetResult();
 
             if (response == null || string.IsNullOrEmpty(response.OrderId))
             {
