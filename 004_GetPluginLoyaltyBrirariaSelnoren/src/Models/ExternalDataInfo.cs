@@ -8,7 +8,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Models;
 /// </summary>
 public class ExternalDataInfo
 {
-    // "если телефон, то показывать попап", а если не телефон, то просто рекомендация. *Немного порефакторил логику по просьбе*
+    // "если телефон, то показывать попап", а если не телефон, то просто рекомендация.
     public bool IsPhone { get; set; }
 
     // количество бонусов
