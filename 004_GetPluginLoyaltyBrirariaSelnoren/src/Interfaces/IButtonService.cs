@@ -10,7 +10,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Interfaces
         /// The tuple carries the view manager and receipt printer of the screen where buttons are
         /// added.
         /// </summary>
-        void AddButtonsForManualTest((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple, ILoyaltyExternalOperationsProcessor externalOperations);
+        void RunOperationForManualTest((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple, ILoyaltyExternalOperationsProcessor externalOperations);
         void ShowPluginSettings((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple);
     }
 }

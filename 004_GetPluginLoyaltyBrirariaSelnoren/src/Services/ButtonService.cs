@@ -33,7 +33,7 @@ public class ButtonService : IButtonService
     /// Lets the operator pick one kiosk loyalty operation and one order, runs that operation once,
     /// and logs its name followed by the JSON of the result. Failures are only logged.
     /// </summary>
-    public void AddButtonsForManualTest((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple, ILoyaltyExternalOperationsProcessor externalOperations)
+    public void RunOperationForManualTest((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple, ILoyaltyExternalOperationsProcessor externalOperations)
     {
         try
         {
