@@ -181,13 +181,13 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
                     // The discount type configured by id is expected to exist, since its name is
                     // read directly.
                     var discountType = PluginContext.Operations.GetDiscountTypes().FirstOrDefault(i => i.Id == PluginSettingsHelper.SelnorenDiscountId);
-                    var bonusesAppliedToItem = new Dictionary<Guid, decimal>();
-                    foreach (var summaForItem in newSelnorenDiscount.DiscountSumByOrderItemId)
+                    var discountSumByItemId = new Dictionary<Guid, decimal>();
+                    foreach (var itemDiscountSum in newSelnorenDiscount.DiscountSumByOrderItemId)
                     {
                         // Only the first sum for each order item id is kept, so a repeated key
                         // cannot make Add throw.
-                        if (!bonusesAppliedToItem.ContainsKey(summaForItem.Key))
-                            bonusesAppliedToItem.Add(summaForItem.Key, summaForItem.Value);
+                        if (!discountSumByItemId.ContainsKey(itemDiscountSum.Key))
+                            discountSumByItemId.Add(itemDiscountSum.Key, itemDiscountSum.Value);
                     }
 
                     response.Discounts = new List<Component.KioskExternalOperations.Models.Loyalty.Responses.Discount>
@@ -197,7 +197,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
                             DiscountTypeId = PluginSettingsHelper.SelnorenDiscountId,
                             DiscountSum = newSelnorenDiscount.DiscountSum,
                             DiscountTypeName = discountType.Name,
-                            DiscountSumByOrderItemId = bonusesAppliedToItem
+                            DiscountSumByOrderItemId = discountSumByItemId
                         }
                     };
                 }
