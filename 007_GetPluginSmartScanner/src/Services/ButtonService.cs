@@ -43,7 +43,7 @@ namespace Get.Plugin.SmartScanner.Services
             var optionActions = new Dictionary<string, System.Action<(IViewManager, IReceiptPrinter)>>
             {
                 { "Выгрузить номенклатуру", ReloadMenuItemsCallback },
-                { "Настройки", ShowPlguinSettings },
+                { "Настройки", ShowPluginSettings },
                 { "Приложение SmartScanner", ShowSmartScannerWindow }
             };
 
@@ -65,7 +65,7 @@ namespace Get.Plugin.SmartScanner.Services
         }
 
 
-        public void ShowPlguinSettings((IViewManager, IReceiptPrinter tuple) tuple)
+        public void ShowPluginSettings((IViewManager, IReceiptPrinter tuple) tuple)
         {
             try
             {
