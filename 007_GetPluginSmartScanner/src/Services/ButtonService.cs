@@ -36,7 +36,7 @@ namespace Get.Plugin.SmartScanner.Services
             };
         }
 
-        private void ShowChooserPopup((IViewManager, IReceiptPrinter tuple) tuple)
+        private void ShowChooserPopup((IViewManager, IReceiptPrinter printer) tuple)
         {
             // The displayed order follows the dictionary's insertion order, which choice indexes
             // below depend on.
@@ -65,7 +65,7 @@ namespace Get.Plugin.SmartScanner.Services
         }
 
 
-        public void ShowPluginSettings((IViewManager, IReceiptPrinter tuple) tuple)
+        public void ShowPluginSettings((IViewManager, IReceiptPrinter printer) tuple)
         {
             try
             {
@@ -104,7 +104,7 @@ namespace Get.Plugin.SmartScanner.Services
         /// async void because host callbacks return void; the catch is required since an unhandled
         /// exception here could not reach any caller.
         /// </summary>
-        private async void ReloadMenuItemsCallback((IViewManager, IReceiptPrinter tuple) obj)
+        private async void ReloadMenuItemsCallback((IViewManager, IReceiptPrinter printer) tuple)
         {
             try
             {
@@ -116,7 +116,7 @@ namespace Get.Plugin.SmartScanner.Services
             }
         }
         
-        private void ShowSmartScannerWindow((IViewManager, IReceiptPrinter tuple) tuple)
+        private void ShowSmartScannerWindow((IViewManager, IReceiptPrinter printer) tuple)
         {
             try
             {
