@@ -137,7 +137,7 @@ namespace Get.Plugin.SmartScanner.Services
                 // building it are caught below.
                 var menuItems = new MenuItemsRequest();
 
-                var response = await _apiClient.PostAsync<MenuItemsRequest, BaseResponse>("writeoffmillis/iikomenuimport/", menuItems);
+                var response = await _apiClient.PostAsync<MenuItemsRequest, BaseResponse>(Core.ApiEndpoints.MenuUpdateEndpoint, menuItems);
 
                 if (response.Success)
                 {

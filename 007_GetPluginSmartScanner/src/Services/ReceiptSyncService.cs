@@ -31,7 +31,7 @@ namespace Get.Plugin.SmartScanner.Services
             try
             {
                 var request = new CloseOrderRequest(chequeTask, device);
-                return await _apiClient.PostAsync<CloseOrderRequest, BaseResponse>("writeoffmillis/iikoreceiptimport/", request);
+                return await _apiClient.PostAsync<CloseOrderRequest, BaseResponse>(Core.ApiEndpoints.CloseOrderEndpoint, request);
 
             }
             catch (Exception ex)
@@ -49,7 +49,7 @@ namespace Get.Plugin.SmartScanner.Services
             try
             {
                 var request = new Dtos.FdnRequest(chequeTask, device, saleNumber);
-                return await _apiClient.PostAsync<Dtos.FdnRequest, BaseResponse>("writeoffmillis/iikofdnimport/", request);
+                return await _apiClient.PostAsync<Dtos.FdnRequest, BaseResponse>(Core.ApiEndpoints.SendLastChequeEndpoint, request);
 
             }
             catch (Exception ex)
