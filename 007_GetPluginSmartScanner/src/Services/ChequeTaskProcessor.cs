@@ -158,8 +158,7 @@ namespace Get.Plugin.SmartScanner.Services
                 var saleNumber = cashRegisterResult.SaleNumber ?? cashRegisterResult.DocumentNumber;
                 _logger.Info($"Fiscal receipt number: {(saleNumber.HasValue ? saleNumber.ToString() : "null")}");
 
-                // The explicit cast narrows the value to the int that SendFdnAsync takes.
-                fiscalSaleNumber = (int?)saleNumber;
+                fiscalSaleNumber = saleNumber;
             }
 
             // A result that is null or not a cash register result has no number either.
