@@ -39,10 +39,10 @@ namespace Get.Plugin.SmartScanner.Dtos
 			// keep an empty AlcoParts list.
 			if (ProcessMillis)
 			{
-				var dIService = DependencyInjectionContainer.ResolveService<IApiClientiikoServer>();
+				var apiClientiikoServer = DependencyInjectionContainer.ResolveService<IApiClientiikoServer>();
 				// Blocks on the server call for each such product, so a slow server slows the
 				// whole menu build.
-				var productCharts = dIService.GetAssemblyCharts(product.Id).Result;
+				var productCharts = apiClientiikoServer.GetAssemblyCharts(product.Id).Result;
 				var preparedChart = productCharts?.FirstOrDefault(i => i.AssembledProductId == product.Id);
 
 				if (preparedChart != null)
