@@ -19,9 +19,9 @@ namespace Get.Plugin.SmartScanner.Dtos
 		public List<AlcoProduct> AlcoProducts { get; set; }
 		public MenuItemsRequest()
 		{
-			var productTypes = PluginContext.Operations.GetActiveProducts()
+			var products = PluginContext.Operations.GetActiveProducts()
 				.Where(p => p.IsActive).ToList();
-			var alcoProducts = productTypes
+			var alcoProducts = products
 				.Where(p => p.ProductTags.Any(t => t.Id == PluginSettingsHelper.AlcoholTagId)).ToList();
 			var alcoProductList = alcoProducts.Select(p => new AlcoProduct(p)).ToList();
 			// Alcohol guids are collected first so each item and modifier can pick out its alcohol
@@ -30,10 +30,10 @@ namespace Get.Plugin.SmartScanner.Dtos
 			AlcoProducts = alcoProductList;
 			// Every active product lands in exactly one of Items or Modifiers, split by whether
 			// its type is Modifier.
-			Items = productTypes
+			Items = products
 				.Where(p => p.Type != ProductType.Modifier).Select(p => new ItemDto(p, alcoProductGuids))
 				.ToList();
-			Modifiers = productTypes
+			Modifiers = products
 				.Where(p => p.Type == ProductType.Modifier).Select(p => new ModifierDto(p, alcoProductGuids))
 				.ToList();
 			// Only payment types that are enabled and not hidden are sent.
