@@ -64,13 +64,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<string>(PluginConfigHelper.ApiKeyName);
 
                 if (result == null || string.IsNullOrEmpty(result.Value))
-                    return c.ApiKey.Value;
+                    return configService.ApiKey.Value;
                 else
                     return result.Value;
             }
@@ -80,13 +80,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<string>(PluginConfigHelper.LoginServerApiName);
 
                 if (result == null || string.IsNullOrEmpty(result.Value))
-                    return c.LoginServerApi.Value;
+                    return configService.LoginServerApi.Value;
                 else
                     return result.Value;
             }
@@ -96,13 +96,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<string>(PluginConfigHelper.BaseAddressServerApiName);
 
                 if (result == null || string.IsNullOrEmpty(result.Value))
-                    return c.BaseAddressServerApi.Value;
+                    return configService.BaseAddressServerApi.Value;
                 else
                     return result.Value;
             }
@@ -111,15 +111,15 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
                 // Берём из plugin config, если есть; иначе из runtime-конфига плагина
-                var raw = c.ConfigManager
+                var raw = configService.ConfigManager
                               .GetParameter<string>(PluginConfigHelper.PasswordServerApiName)?.Value;
                 // Whitespace-only input counts as unset here, unlike the string settings above,
                 // which only treat null or empty as unset.
                 if (string.IsNullOrWhiteSpace(raw))
-                    raw = c.PasswordServerApi?.Value;
+                    raw = configService.PasswordServerApi?.Value;
 
                 // An unset password gives an empty string, never null, so a null check on this
                 // property never fires.
@@ -150,15 +150,15 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<Guid>(PluginConfigHelper.PortionAlcoholTagIdName);
 
                 // A Guid parameter is only absent or present; a stored Guid.Empty is returned as
                 // is and is not replaced by the fallback.
                 if (result == null)
-                    return c.PortionAlcoholTagId.Value;
+                    return configService.PortionAlcoholTagId.Value;
                 else
                     return result.Value;
             }
@@ -168,13 +168,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<Guid>(PluginConfigHelper.CocktailTagIdName);
 
                 if (result == null)
-                    return c.CocktailTagId.Value;
+                    return configService.CocktailTagId.Value;
                 else
                     return result.Value;
             }
@@ -185,13 +185,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<Guid>(PluginConfigHelper.AlcoholTagIdName);
 
                 if (result == null)
-                    return c.AlcoholTagId.Value;
+                    return configService.AlcoholTagId.Value;
                 else
                     return result.Value;
             }
@@ -217,13 +217,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var result = c
+                var result = configService
                     .ConfigManager.GetParameter<string>(PluginConfigHelper.BaseAddressName);
 
                 if (result == null || string.IsNullOrEmpty(result.Value))
-                    return c.BaseAddress.Value;
+                    return configService.BaseAddress.Value;
                 else
                     return result.Value;
             }
@@ -233,13 +233,13 @@ namespace Get.Plugin.SmartScanner.Helpers
         {
             get
             {
-                var c = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
+                var configService = (Services.ConfigService)DependencyInjectionContainer.ResolveService<IConfigService>();
 
-                var raw = c.ConfigManager
+                var raw = configService.ConfigManager
                               .GetParameter<string>(PluginConfigHelper.SmartScannerAppPathName)?.Value;
                 // Whitespace-only input falls back to the default before the path is normalised.
                 if (string.IsNullOrWhiteSpace(raw))
-                    raw = c.SmartScannerAppPath.Value;
+                    raw = configService.SmartScannerAppPath.Value;
 
                 try
                 {
@@ -258,7 +258,7 @@ namespace Get.Plugin.SmartScanner.Helpers
                         PluginConfigHelper.PluginName);
 
                     // Возврат дефолта как крайний случай
-                    return c.SmartScannerAppPath.Value;
+                    return configService.SmartScannerAppPath.Value;
                 }
             }
         }
