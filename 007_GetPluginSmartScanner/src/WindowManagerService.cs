@@ -109,8 +109,7 @@ public class WindowManagerService : IWindowManagerService
                         ShowWindow(hWnd, SW_RESTORE);
                     
                     uint appThread = GetCurrentThreadId();
-                    uint targetThread;
-                    targetThread = GetWindowThreadProcessId(hWnd, out _);
+                    uint targetThread = GetWindowThreadProcessId(hWnd, out _);
                     
                     // Attaching this thread's input to the target window's thread lets
                     // SetForegroundWindow succeed when Windows would otherwise refuse a focus
