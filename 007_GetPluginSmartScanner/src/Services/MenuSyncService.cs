@@ -114,7 +114,7 @@ namespace Get.Plugin.SmartScanner.Services
             _syncInterval = TimeSpan.FromMinutes(Helpers.PluginSettingsHelper.MenuExportTimeoutMinutes);
             // Restarting with a due time of zero makes an export run right after the settings are
             // saved.
-            _timer?.Change(TimeSpan.FromMinutes(0), _syncInterval);
+            _timer?.Change(TimeSpan.Zero, _syncInterval);
             _log.Info($"Menu sync service started. Sync interval: {_syncInterval.TotalMinutes} minutes");
         }
 
