@@ -1,4 +1,4 @@
-// Stand-in for the TalreRex loyalty server (002_GetFrontTalreRex): `POST /token` (form password grant) and the
+// Stand-in for the TalreRex loyalty server (Get.Front.TalreRex): `POST /token` (form password grant) and the
 // bearer-protected `/api/Sentinel/...` member search, balance, reward and wallet calls. Members, balances and
 // the login come from the "talrerex" section of servers.json; balances change with every call.
 using System;
