@@ -1,4 +1,4 @@
-// Stand-in for the BrataRex loyalty service (005): POST /login (form), GET /get_loaylity (JSON body),
+// Stand-in for the BrataRex loyalty service (Get.Front.BrataRex): POST /login (form), GET /get_loaylity (JSON body),
 // PUT /set_loaylity, POST /add_last_order_mag. Logins, customers and balances are seeded from the "bratarex"
 // section of servers.json; balances go down on a write-off and up on a refund, and reported orders are kept.
 // The access token is signed from the login and the seed's secret, so it stays valid across restarts.

@@ -1,4 +1,4 @@
-// Stand-in for the Selnoren loyalty service (004): POST pos-orders, pos-orders/{id}/customer-bindings,
+// Stand-in for the Selnoren loyalty service (Get.Plugin.Loyalty.Briraria.Selnoren): POST pos-orders, pos-orders/{id}/customer-bindings,
 // pos-orders/{id}/actions/points-recalculate, pos-orders/{id}/actions/mark-as-closed, pos-orders/{id}/refunds.
 // The five headers the plug-in sends must match the "selnoren" section of servers.json, which also seeds the
 // customers (phone, pass id, points, discount). {id} is the service's order id or the merchant's order id.

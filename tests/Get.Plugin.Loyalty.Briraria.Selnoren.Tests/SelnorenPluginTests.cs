@@ -1,4 +1,4 @@
-// Tests of the Selnoren loyalty plug-in (004), driven through the host stand-in with the commands a cashier
+// Tests of the Selnoren loyalty plug-in, driven through the host stand-in with the commands a cashier
 // types and the kiosk's external operations (`extop`), against the Selnoren server stand-in.
 using System;
 using System.IO;
