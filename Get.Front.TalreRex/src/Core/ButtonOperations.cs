@@ -254,9 +254,9 @@ internal class ButtonOperations : IDisposable
             return;
         if (!_dialogHelper.TrySearchClient(tuple, out var data))
             return;
-        // The client is built from the first element of the search result. The whole result is
+        // The client is built from the search result's guest response. The whole result is
         // still passed on to TryAddGuest.
-        if (!_clientHelper.TryCreateClient(data.Item1, out var client))
+        if (!_clientHelper.TryCreateClient(data.guestResponse, out var client))
             return;
         if (!_orderHelper.TryAddGuest((tuple.order, tuple.service, tuple.manager, client), data))
             return;

@@ -180,7 +180,7 @@ namespace Get.Front.TalreRex.Core
                 return;
             }
 
-            if (!_clientHelper.TryCreateClient(getCustomerResponse.Item1, out var client))
+            if (!_clientHelper.TryCreateClient(getCustomerResponse.guestResponse, out var client))
             {
                 return;
             }
