@@ -86,9 +86,9 @@ internal class ButtonOperations : IDisposable
                 UIResources.LoyaltyServiceName,
                 false,
                 true,
-                x => OrderGuestOperations((x.Item1, x.Item2, x.Item3)),
+                x => OrderGuestOperations((x.order, x.operationService, x.viewManager)),
                 _iconGeometry
-            ).Item2,
+            ).subscription,
             PluginContext.Operations.AddButtonToOrderEditScreen(
                 UIResources.LoyaltyServiceName,
                 OrderGuestOperations,
