@@ -196,7 +196,7 @@ namespace Get.Front.TalreRex.Core
 					});
 
 				// A cancelled dialog, a non-decimal result or a zero entry removes the payment.
-				if (!(inputResult is DecimalInputDialogResult d) || d.Decimal == 0)
+				if (!(inputResult is DecimalInputDialogResult decimalResult) || decimalResult.Decimal == 0)
 				{
 					_paymentProcessorHelper.DeletePayment(order, paymentItem, operationService, credentials);
 					return;
@@ -205,7 +205,7 @@ namespace Get.Front.TalreRex.Core
 				// Only an entry above the balance is replaced by maxSum; any other entry is
 				// rounded to 2 places. maxSum goes along as the second argument to
 				// ChangePaymentSum.
-				var rewardValue = d.Decimal > customData.Customer.LoyaltyRewardAmount ? maxSum : Math.Round(d.Decimal, 2);
+				var rewardValue = decimalResult.Decimal > customData.Customer.LoyaltyRewardAmount ? maxSum : Math.Round(decimalResult.Decimal, 2);
 
 				_paymentProcessorHelper.ChangePaymentSum(rewardValue, maxSum, order, paymentItem, operationService, credentials);
 			}
