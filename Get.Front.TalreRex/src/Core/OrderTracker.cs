@@ -175,17 +175,17 @@ namespace Get.Front.TalreRex.Core
                 return;
             }
 
-            if (!_dialogHelper.TrySearchClient(tuple, out var getCustomerResponse))
+            if (!_dialogHelper.TrySearchClient(tuple, out var guestData))
             {
                 return;
             }
 
-            if (!_clientHelper.TryCreateClient(getCustomerResponse.guestResponse, out var client))
+            if (!_clientHelper.TryCreateClient(guestData.guestResponse, out var client))
             {
                 return;
             }
 
-            if (!_orderHelper.TryAddGuest((tuple.Item1, tuple.Item2, tuple.Item3, client), getCustomerResponse))
+            if (!_orderHelper.TryAddGuest((tuple.Item1, tuple.Item2, tuple.Item3, client), guestData))
             {
                 return;
             }
