@@ -478,11 +478,11 @@ namespace Get.Front.TalreRex.Core
                 // Split orders never carry the payment requests, so refunds happen only on the
                 // source order. AccruedBonuses is copied to every new order, so each one holds the
                 // full amount.
-                foreach (var guid in tuple.Item2)
+                foreach (var splitOrderId in tuple.Item2)
                 {
                     var splitCustomData = new CustomData
                     {
-                        OrderId = guid,
+                        OrderId = splitOrderId,
                         OrderNumber = customData.OrderNumber,
                         MembershipNo = customData.MembershipNo,
                         Customer = customData.Customer,

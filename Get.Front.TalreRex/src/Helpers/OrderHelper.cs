@@ -174,12 +174,12 @@ namespace Get.Front.TalreRex.Helpers
 
 				// Every open order in the same group gets its own entry with loyalty and top-up
 				// requests cleared; this order's comes last, so it is the record returned.
-				foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).OrderBy(o => o.Id.Equals(order.Id)).ToList())
+				foreach (var groupOrder in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).OrderBy(o => o.Id.Equals(order.Id)).ToList())
 				{
 					customData = new CustomData
 					{
-						OrderId = o.Id,
-						OrderNumber = o.Number,
+						OrderId = groupOrder.Id,
+						OrderNumber = groupOrder.Number,
 						AccruedBonuses = customData.AccruedBonuses,
 						MembershipNo = customData.MembershipNo,
 						Customer = customData.Customer,
