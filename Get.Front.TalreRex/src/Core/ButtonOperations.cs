@@ -197,7 +197,7 @@ internal class ButtonOperations : IDisposable
                     RemoveGuest
                 )
             );
-            var checkBalance = (
+            var checkBalanceOption = (
                 UIResources.CheckBalance,
                 new Action<(IOrder order, IOperationService service, IViewManager manager)>(
                     CheckBalance
@@ -205,13 +205,13 @@ internal class ButtonOperations : IDisposable
             );
             var options =
                 new List<(
-                    string methodName,
+                    string caption,
                     Action<(IOrder order, IOperationService service, IViewManager manager)>
                 )>();
 
             if (exists)
             {
-                options.Add(checkBalance);
+                options.Add(checkBalanceOption);
                 options.Add(removeGuestOption);
             }
             else
@@ -224,7 +224,7 @@ internal class ButtonOperations : IDisposable
             var action = tuple.manager.ShowChooserPopup(
                     UIResources.LoyaltyServiceName,
                     options,
-                    func => func.methodName,
+                    option => option.caption,
                     options.First(),
                     ButtonWidth.Double
                 )
