@@ -50,9 +50,9 @@ namespace Get.Front.TalreRex.Helpers
                 // Search uses the loyalty CustomerId, which is also stored as the card number of
                 // clients created below, so a match is matched first by membership number in the
                 // comment and otherwise by phone.
-                var clientByQuery = PluginContext.Operations.SearchClients(customerInfo.CustomerId.ToString(), credentials, SearchType.EqualOrStartingFrom, ClientFields.StringFieldAll) ?? Array.Empty<IClient>();
-                client = clientByQuery.FirstOrDefault(c => !string.IsNullOrEmpty(c.Comment) && c.Comment.Contains(customerInfo.MembershipNumber))
-                            ?? clientByQuery.FirstOrDefault(c => c.Phones.Count > 0 && c.Phones.Any(p => GetFormattedPhone(p.Value).Equals(GetFormattedPhone(customerInfo.MobileNo))));
+                var clientsByQuery = PluginContext.Operations.SearchClients(customerInfo.CustomerId.ToString(), credentials, SearchType.EqualOrStartingFrom, ClientFields.StringFieldAll) ?? Array.Empty<IClient>();
+                client = clientsByQuery.FirstOrDefault(c => !string.IsNullOrEmpty(c.Comment) && c.Comment.Contains(customerInfo.MembershipNumber))
+                            ?? clientsByQuery.FirstOrDefault(c => c.Phones.Count > 0 && c.Phones.Any(p => GetFormattedPhone(p.Value).Equals(GetFormattedPhone(customerInfo.MobileNo))));
 
                 if (client is null)
                 {
