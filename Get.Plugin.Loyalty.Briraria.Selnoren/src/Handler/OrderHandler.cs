@@ -87,11 +87,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
 
 
 
-        public void OnReturnOrder((Resto.Front.Api.Data.Orders.IOrder, Guid, IUser) tuple)
+        public void OnReturnOrder((Resto.Front.Api.Data.Orders.IOrder modifiedOrder, Guid processedOrderId, IUser user) tuple)
         {
             try
             {
-                CancelPayment(tuple.Item1, nameof(OnReturnOrder));
+                CancelPayment(tuple.modifiedOrder, nameof(OnReturnOrder));
             }
             catch (Exception ex)
             {
@@ -148,11 +148,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Handler
             }
         }
 
-        public void OrderDeleted((Resto.Front.Api.Data.Orders.IOrder, IUser, IViewManager) tuple)
+        public void OrderDeleted((Resto.Front.Api.Data.Orders.IOrder order, IUser user, IViewManager viewManager) tuple)
         {
             try
             {
-                CancelPayment(tuple.Item1, nameof(OrderDeleted));
+                CancelPayment(tuple.order, nameof(OrderDeleted));
             }
             catch (Exception ex)
             {
