@@ -123,10 +123,10 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Configuration
             get
             {
                 var configService = (ConfigService)DependencyInjectionContainer.GetService<IConfigService>();
-                var isFullLog = configService.ConfigManager.GetParameter<ConfigOption>(PluginConfigHelper.FullLogParamName);
+                var paramFullLog = configService.ConfigManager.GetParameter<ConfigOption>(PluginConfigHelper.FullLogParamName);
                 // The option id is parsed as a boolean, so an id that is not "True" or "False"
                 // throws here; a missing parameter means off.
-                return isFullLog != null && bool.Parse(isFullLog.Value.Id);
+                return paramFullLog != null && bool.Parse(paramFullLog.Value.Id);
             }
         }
         public static string BaseAddress
