@@ -95,8 +95,6 @@ public class PluginServicesInitializer : IPluginServicesInitializer
         }
         catch (ReflectionTypeLoadException ex)
         {
-            ex.Types.Where(t => t != null).ToArray();
-
             // Each loader exception is logged separately, one entry per type that failed to load.
             foreach (Exception exception in ex.LoaderExceptions)
             {
