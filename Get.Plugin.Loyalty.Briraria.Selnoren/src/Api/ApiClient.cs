@@ -49,7 +49,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Api
 
                 if (!string.IsNullOrWhiteSpace(responseContent))
                 {
-                    _logger.Info($"Response body:\n" + responseContent);
+                    _logger.Info("Response body:\n" + responseContent);
                 }
 
                 if (!response.IsSuccessStatusCode)
@@ -71,12 +71,12 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Api
             }
             catch (TaskCanceledException ex)
             {
-                _logger.Error($"Request was canceled in PostAsync", ex);
+                _logger.Error("Request was canceled in PostAsync", ex);
                 return default;
             }
             catch (HttpRequestException ex)
             {
-                _logger.Error($"HTTP error in  PostAsync", ex);
+                _logger.Error("HTTP error in  PostAsync", ex);
                 return default;
             }
             catch (Exception ex)

@@ -77,7 +77,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
 
             if (response == null || string.IsNullOrEmpty(response.OrderId))
             {
-                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error creating order in SELNOREN");
+                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, "Error creating order in SELNOREN");
             }
 
             CustomerBindingsRequest customerBindingsRequest;
@@ -223,7 +223,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             var response = _apiClient.PostAsync<PointsRecalculateRequest, PointsRecalculateResponse>(ApiEndpoints.PointsRecalculate(loyaltyHoldAuthRequest.OrderId), request).GetAwaiter().GetResult();
             if (response == null || string.IsNullOrEmpty(response.Id))
             {
-                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error writing off bonuses");
+                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, "Error writing off bonuses");
             }
 
             externalData.PointsRecalculateResponse = response;
@@ -266,7 +266,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             var response = _apiClient.PostAsync<PointsRecalculateRequest, PointsRecalculateResponse>(ApiEndpoints.PointsRecalculate(loyaltyHoldPaymentRequest.OrderId), request).GetAwaiter().GetResult();
             if (response == null || string.IsNullOrEmpty(response.Id))
             {
-                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error writing off bonuses");
+                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, "Error writing off bonuses");
             }
 
             externalData.PointsOff = pointsOff;
@@ -373,11 +373,11 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
 
             var tempOrder = PluginContext.Operations.TryGetOrderById(tempGuestOrderId) ??
                             throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder,
-                                $"Incorrect param \"orderId\".");
+                                "Incorrect param \"orderId\".");
 
             var realOrder = PluginContext.Operations.TryGetOrderById(newRealOrderId) ??
                             throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder,
-                                $"Incorrect param \"newOrderId\".");
+                                "Incorrect param \"newOrderId\".");
 
             var externalData = _orderHelper.TryGetExternalData(tempGuestOrderId);
             if (externalData == null)
@@ -415,7 +415,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
 
             if (response == null || string.IsNullOrEmpty(response.OrderId))
             {
-                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error creating order in SELNOREN");
+                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, "Error creating order in SELNOREN");
             }
 
             var identifier = externalData.Identifier;
@@ -433,7 +433,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             var customerBindingResponse = _apiClient.PostAsync<CustomerBindingsRequest, CustomerBindingsResponse>(ApiEndpoints.CustomerBindings(newRealOrderId), customerBindingsRequest).GetAwaiter().GetResult();
             if (customerBindingResponse == null || string.IsNullOrEmpty(customerBindingResponse.Id))
             {
-                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error creating order in SELNOREN");
+                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, "Error creating order in SELNOREN");
             }
 
             var markAsClosedRequest = new MarkAsClosedOrRefundRequest(0);
@@ -446,7 +446,7 @@ namespace Get.Plugin.Loyalty.Briraria.Selnoren.Processors
             var pointsRecalculateResponse = _apiClient.PostAsync<PointsRecalculateRequest, PointsRecalculateResponse>(ApiEndpoints.PointsRecalculate(newRealOrderId), pointsRecalculateRequest).GetAwaiter().GetResult();
             if (pointsRecalculateResponse == null || string.IsNullOrEmpty(pointsRecalculateResponse.Id))
             {
-                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, $"Error writing off bonuses");
+                throw new ExternalOperationException((short)LoyaltyErrors.WrongOrder, "Error writing off bonuses");
             }
 
             externalData = new ExternalDataInfo
