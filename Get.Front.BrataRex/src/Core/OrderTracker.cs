@@ -184,7 +184,7 @@ namespace Get.Front.BrataRex.Core
         /// registers. If the order was already closed, written-off bonuses are first sent back to
         /// the service.
         /// </summary>
-        internal void SplitByCashRegisters((IOrder order, Guid[] guestsOfOtherCashRegisters, IUser user) tuple)
+        internal void SplitByCashRegisters((IOrder order, Guid[] ordersOfOtherCashRegisters, IUser user) tuple)
         {
             try
             {
@@ -197,9 +197,9 @@ namespace Get.Front.BrataRex.Core
                 // If every target order is already tracked, the split was already handled, so it
                 // is not repeated. All returns true for an empty array, so a split with no other
                 // registers also stops here.
-                var allGuestsTracked = tuple.guestsOfOtherCashRegisters.All(id => _customDataService.TryGet(id, out _));
+                var allOrdersTracked = tuple.ordersOfOtherCashRegisters.All(id => _customDataService.TryGet(id, out _));
 
-                if (allGuestsTracked)
+                if (allOrdersTracked)
                     return;
 
                 // Only a closed order has had its written-off bonuses reported, so only a closed
@@ -242,13 +242,13 @@ namespace Get.Front.BrataRex.Core
                     }
                 }
 
-                foreach (var guid in tuple.guestsOfOtherCashRegisters)
+                foreach (var orderId in tuple.ordersOfOtherCashRegisters)
                 {
                     // Each new order inherits the guest and balance, but its write-off starts at
                     // zero.
                     var customDataOfOther = new CustomData
                     {
-                        OrderId = guid,
+                        OrderId = orderId,
                         OrderNumber = customData.OrderNumber,
                         OrderClosed = false,
                         OrderSended = false,
