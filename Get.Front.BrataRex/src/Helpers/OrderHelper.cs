@@ -159,12 +159,12 @@ namespace Get.Front.BrataRex.Helpers
                 }
                 // Stores a copy of the group record under the id of each order of the group (this
                 // order's last), so later lookups find it directly without the group fallback.
-                foreach (var o in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).OrderBy(o => o.Id.Equals(order.Id)).ToList())
+                foreach (var groupOrder in PluginContext.Operations.GetOrders(false, false).Where(o => o.GroupOrderId.HasValue && o.GroupOrderId.Value.Equals(order.GroupOrderId.Value)).OrderBy(o => o.Id.Equals(order.Id)).ToList())
                 {
                     customData = new CustomData
                     {
-                        OrderId = o.Id,
-                        OrderNumber = o.Number,
+                        OrderId = groupOrder.Id,
+                        OrderNumber = groupOrder.Number,
                         UserId = customData.UserId,
                         OrderClosed = customData.OrderClosed,
                         OrderSended = customData.OrderSended,
