@@ -66,7 +66,7 @@ namespace Get.Front.BrataRex.Core
                 // The first entry is passed as the default choice. The null check below covers a
                 // chooser result whose action is empty.
                 Action<(IViewManager, IReceiptPrinter)> action = tuple.Item1.ShowChooserPopup(CoreData.LoyaltyServiceName, operationsData,
-                    func => func.title, operationsData.First()).func;
+                    operation => operation.title, operationsData.First()).func;
 
                 action?.Invoke(tuple);
             }
