@@ -102,7 +102,6 @@ namespace Get.Front.BrataRex.Core
             {
                 var log = ServiceFactory.GetService<ILoggerService>();
 
-                IPaymentType paymentType = null;
                 // A null result from the front is treated as an empty list, so it ends in the
                 // "payment type not found" branch rather than a null reference.
                 var paymentTypes = PluginContext.Operations.GetActivePaymentTypes(_paymentProcessor.PaymentSystemKey)?.Where(p => p.IsEnabled).ToList() ?? new List<IPaymentType>();
@@ -123,7 +122,7 @@ namespace Get.Front.BrataRex.Core
                     return null;
                 }
 
-                paymentType = paymentTypes.First();
+                var paymentType = paymentTypes.First();
 
                 // The payment type must be visible, combinable with other payments and fiscalized
                 // as a discount; any other setup is rejected with null.
