@@ -12,6 +12,6 @@ namespace Get.Plugin.SmartScanner.Interfaces
         /// <summary>
         /// Opens the settings editor and applies the saved changes.
         /// </summary>
-        void ShowPluginSettings((IViewManager, IReceiptPrinter printer) tuple);
+        void ShowPluginSettings((IViewManager viewManager, IReceiptPrinter printer) tuple);
     }
 }

@@ -36,7 +36,7 @@ namespace Get.Plugin.SmartScanner.Services
             };
         }
 
-        private void ShowChooserPopup((IViewManager, IReceiptPrinter printer) tuple)
+        private void ShowChooserPopup((IViewManager viewManager, IReceiptPrinter printer) tuple)
         {
             // The displayed order follows the dictionary's insertion order, which choice indexes
             // below depend on.
@@ -48,7 +48,7 @@ namespace Get.Plugin.SmartScanner.Services
             };
 
             var optionNames = optionActions.Keys.ToList();
-            var choice = tuple.Item1.ShowChooserPopup(
+            var choice = tuple.viewManager.ShowChooserPopup(
                 header: SmartScannerPlugin.PluginName,
                 options: optionNames,
                 defaultOptionIndex: -1, 
@@ -65,7 +65,7 @@ namespace Get.Plugin.SmartScanner.Services
         }
 
 
-        public void ShowPluginSettings((IViewManager, IReceiptPrinter printer) tuple)
+        public void ShowPluginSettings((IViewManager viewManager, IReceiptPrinter printer) tuple)
         {
             try
             {
@@ -96,7 +96,7 @@ namespace Get.Plugin.SmartScanner.Services
             catch (System.Exception e)
             {
                 _logger.Error($"{e}");
-                tuple.Item1.ShowErrorPopup("Ошибка при настройки конфигурационного файла");
+                tuple.viewManager.ShowErrorPopup("Ошибка при настройки конфигурационного файла");
             }
         }
 
@@ -104,7 +104,7 @@ namespace Get.Plugin.SmartScanner.Services
         /// async void because host callbacks return void; the catch is required since an unhandled
         /// exception here could not reach any caller.
         /// </summary>
-        private async void ReloadMenuItemsCallback((IViewManager, IReceiptPrinter printer) tuple)
+        private async void ReloadMenuItemsCallback((IViewManager viewManager, IReceiptPrinter printer) tuple)
         {
             try
             {
@@ -116,7 +116,7 @@ namespace Get.Plugin.SmartScanner.Services
             }
         }
         
-        private void ShowSmartScannerWindow((IViewManager, IReceiptPrinter printer) tuple)
+        private void ShowSmartScannerWindow((IViewManager viewManager, IReceiptPrinter printer) tuple)
         {
             try
             {
