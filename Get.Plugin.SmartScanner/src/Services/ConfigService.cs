@@ -108,14 +108,14 @@ namespace Get.Plugin.SmartScanner.Services
         }
 
         /// <summary>Обработчик сообщений менеджера конфигурации</summary>
-        public void OnLogMessagePrint(object sender, (LogLevel, string, Exception) e)
+        public void OnLogMessagePrint(object sender, (LogLevel level, string message, Exception exception) e)
         {
             // Only Debug messages are logged as info. Every other level is logged as an error
             // together with its exception.
-            if (e.Item1 == LogLevel.Debug)
-                PluginContext.Log.Info($"[{nameof(ConfigService)}] - {e.Item2}");
+            if (e.level == LogLevel.Debug)
+                PluginContext.Log.Info($"[{nameof(ConfigService)}] - {e.message}");
             else
-                PluginContext.Log.Error($"[{nameof(ConfigService)}] - {e.Item2}", e.Item3);
+                PluginContext.Log.Error($"[{nameof(ConfigService)}] - {e.message}", e.exception);
         }
     }
 }
