@@ -180,7 +180,7 @@ namespace Get.Plugin.SmartScanner.Services
             else if (!string.IsNullOrEmpty(response.Error))
             {
                 _logger.Info($"Got exception in {nameof(AfterDoChequeAction)}: Error sending receipt:\n{response.Error}. Order ID {chequeTask.OrderId}");
-                PluginContext.Operations.AddErrorMessage($"{response.Error}", SmartScannerPlugin.PluginName);
+                PluginContext.Operations.AddErrorMessage(response.Error, SmartScannerPlugin.PluginName);
             }
             else
             {

@@ -149,7 +149,7 @@ namespace Get.Plugin.SmartScanner.Services
                 if (!string.IsNullOrEmpty(response.Error))
                 {
                     _log.Info($"Error uploading menu:\n{response.Error}");
-                    PluginContext.Operations.AddErrorMessage($"{response.Error}", SmartScannerPlugin.PluginName);
+                    PluginContext.Operations.AddErrorMessage(response.Error, SmartScannerPlugin.PluginName);
                     return;
                 }
 
@@ -163,7 +163,7 @@ namespace Get.Plugin.SmartScanner.Services
             }
             catch (Exception ex)
             {
-                _log.Error($"Got exception in SendMenuItemsAsync", ex);
+                _log.Error("Got exception in SendMenuItemsAsync", ex);
                 PluginContext.Operations.AddErrorMessage("Ошибка при выгрузке номенклатуры, подробности в лог файле плагина!", SmartScannerPlugin.PluginName);
             }
             finally

@@ -36,7 +36,7 @@ namespace Get.Plugin.SmartScanner.Services
             }
             catch (Exception ex)
             {
-                _log.Error($"Got exception in SendReceiptAsync", ex);
+                _log.Error("Got exception in SendReceiptAsync", ex);
                 return new BaseResponse { Error = ex.Message };
             }
         }
@@ -54,7 +54,7 @@ namespace Get.Plugin.SmartScanner.Services
             }
             catch (Exception ex)
             {
-                _log.Error($"Got exception in SendReceiptAsync", ex);
+                _log.Error("Got exception in SendReceiptAsync", ex);
                 return new BaseResponse { Error = ex.Message };
             }
         }
