@@ -86,9 +86,9 @@ namespace Get.Plugin.SmartScanner.Services
                 
                 // Editor is modal; changes are read afterwards and the list is cleared so the next
                 // opening starts from none.
-                bool isParamsModified = PluginSettingsHelper.CheckModifiedParams();
+                bool isConfigValid = PluginSettingsHelper.CheckModifiedParams();
                 
-                if(isParamsModified)
+                if(isConfigValid)
                     PluginContext.Operations.AddNotificationMessage("Настройки успешно сохранены", PluginConfigHelper.PluginName);
                 
                 PluginSettingsHelper.ModifiedParameters.Clear();
